@@ -1,0 +1,95 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+using JALDERO.DBModule;
+using JALDERO.Common;
+using JALDERO.Bussiness;
+using JALDERO.Bussiness.Sys;
+using JALDERO.Bussiness.Man;
+using JALDERO.Bussiness.Man.SupFee;
+using JALDERO.DataImport;
+using JALDERO.Log;
+
+namespace JALDERO.Web.BackEnd
+{ 
+    public partial class UploadFile : BasePage
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {            
+            string type =GetStringFromQueryString("action","");
+            Guid moudle = GetGuidFromQueryString("function_id");
+            string limit = GetStringFromQueryString("limit","");
+            string entity = GetStringFromQueryString("entity", "");
+            string field = GetStringFromQueryString("field", "");
+            string keyValue = GetStringFromQueryString("id","");
+            Upload(type,moudle,limit,entity,field,keyValue);
+        }
+
+        public void Upload(string type,Guid moudle,string limit,string entity, string field, string keyValue)
+        {
+            if (type!="")
+            {
+                string[] exts = new string[] { "exe", "dll", "aspx", "asp", "jar","com","bat","php","jsp","html","htm" };
+                HttpPostedFile fileData = this.FLContext.Request.Files.Count > 0 ? this.FLContext.Request.Files[0] : null;
+                Response.Clear();               
+
+                if (Request.Files .Count >0 && !Globals .IIFExistExtension(fileData .FileName,exts))
+                {
+                    HttpPostedFile file = Request.Files[0];                   
+                    string path = "/upload/" + entity + "/" + DateTime.Now.ToString("yyyyMMdd") + "/" + DateTime.Now.ToString("HHmmssfff") + file.FileName.Substring(file.FileName.LastIndexOf("."));
+                    string dir = FileHelper.GetFileDir(path);
+                    string ext = Globals.GetExtensions(path);
+                    string sourceFileName = file.FileName;
+                    string saveDir = FileHelper.GetFileDir(Server.MapPath("~" + path));
+                    if (!System.IO.Directory.Exists(saveDir))
+                    {
+                        System.IO.Directory.CreateDirectory(saveDir);                          
+                    }
+                    string fullFileName = Server.MapPath("~" + path);
+                    file.SaveAs(Server.MapPath("~" + path));                                   
+                              
+                    path= FileHelper.GetFileNameNoPath(path);
+                    DataTableBaseEntity entityFile = SaveFileData(type, moudle, entity, field, path, dir, ext, sourceFileName, keyValue, fileData.ContentLength);
+                    entityFile.EntityJson = Globals.DataRowToJSON( entityFile.DRow );
+                    if (type=="import")
+                    {
+                        DataImportBase importAction = new DataImportBase();
+                        System.Data.DataTable data = importAction.GetExeclTable(fullFileName);
+                        importAction.Import(data, entity);
+                    }
+                    Response.Write( entityFile.EntityJson);
+                    Response.End();
+                }
+                else {
+                    Response.Write("no file");
+                    Response.End();   
+                }               
+            }
+       }
+
+        public DataTableBaseEntity SaveFileData(string type, Guid moudle, string entity, string field, 
+            string fileName, string filePath, string fileExt, string sourceFileName, string keyValue,int size)
+        {
+            DataTableBaseEntity entityFile = new DataTableBaseEntity();
+            entityFile.TableName = "t_sys_files";
+            entityFile.CreateDT();
+            entityFile.SetValue("action_code", type);
+            entityFile.SetValue("function_id",moudle);
+            entityFile.SetValue("entity", entity);
+            entityFile.SetValue("field", field);
+            entityFile.SetValue("name", fileName);
+            entityFile.SetValue("path", filePath);
+            entityFile.SetValue("ext", fileExt);
+            entityFile.SetValue("size", size);
+            entityFile.SetValue("add_user", UserId);
+            entityFile.SetValue("add_time", DateTime.Now);
+            entityFile.SetValue("source_file_name", sourceFileName);
+            entityFile.SetValue("table_key_value", keyValue);
+            _bll.entity = entityFile;
+            _bll.Insert();    
+            return entityFile;  
+        }
+    }
+}

@@ -1,0 +1,174 @@
+using System.Linq;
+using JALDERO.Bussiness;
+using System.Text;
+using JALDERO.Bussiness.Sys;
+using JALDERO.SysEntity;
+using JALDERO.DBModule.Sys;
+
+// ReSharper disable once CheckNamespace
+namespace JALDERO.Web.BackEnd
+{
+    public class EasyUIDataGrid : ListPage
+    {
+        #region 方法
+
+        protected void Page_Load(object sender, System.EventArgs e)
+        {
+            SetButtons();
+        }
+
+        public override void SetButtons()
+        {
+            var activeId = GetStringFromQueryString("functionid", "");
+            var funcOpert = new BaseBussnies(new v_user_function_operation()).GetEntityByCondition(string.Format("function_id='{0}' and user_id='{1}'", activeId.Replace("'", "''"), UserId.ToString())) as v_user_function_operation;
+            var isSu = UserId.ToString();
+            if (funcOpert == null)
+            {//如果没找到，则认为是所有权限
+                BtnItems = "";
+                BtnEvents = "";
+                InitBtnEvents = "";
+                return;
+            }
+            var names = funcOpert.names.Split(',');
+            var captions = funcOpert.captions.Split(',');
+            var actions = funcOpert.actions.Split(',');
+            var items = funcOpert.BarItems.Split(',');
+            var iconcss = funcOpert.iconcss.Split(',');
+            var places = funcOpert.places.Split(',');
+
+            //如果字段为空，则
+            if (items == null)
+            {
+                BtnItems = "";
+                BtnEvents = "";
+                InitBtnEvents = "";
+                return;
+            }
+            if (items.Count() == 0)
+            {
+                BtnItems = "";
+                BtnEvents = "";
+                InitBtnEvents = "";
+                return;
+            }
+
+            var sb = new StringBuilder("");
+            for (var i = 0; i < names.Length; i++)
+            {
+                if (!items.Contains(names[i]) && UserName.ToLower() != "admin")
+                {
+                    continue;
+                }
+
+                const string btnEventTemplate = @"<a  class=""easyui-linkbutton"" data-options=""iconCls:'{0}',plain:true"" onclick=""{1}"" id=""{3}"">{2}</a>";
+                var btnItem = string.Format(btnEventTemplate, iconcss[i], actions[i], captions[i], names[i], places[i]);
+                sb.Append(string.Format(btnEventTemplate, iconcss[i], actions[i].Contains("(") ? actions[i] : actions[i] + "()", captions[i], names[i]));
+                opertionItems.Add(new OpertionItems
+                {
+                    area = places[i],
+                    item = btnItem
+                });
+            }
+            BtnItems = sb.ToString();
+        }
+
+        public override string CreateDataGridColumns()
+        {
+            var t = new t_set_datagrid();
+            var bll = new BaseBussnies<t_set_datagrid>(t);
+            var list = bll.GetEntityListByCondition<t_set_datagrid>(" entity='" + EntityName + "' and is_visiable<>'N'");
+            const string template = @"key:'{0}',label:'{1}',width:{2},{3}";
+            if (list == null)
+            {
+                return @"{" + string.Format(template, "Not Data", "Not Data", 400, "formatter:\"\"") + "},";
+            }
+            var isHaveTitle = list.Where(p => p.header != "" && p.header != null).Count() > 0;
+
+            var sb = new StringBuilder("");
+            var sbTitle = new StringBuilder("");
+            var weiYi = list.Where(p => p.is_visiable == "Y").OrderBy(p => p.sort).ToList();
+            var maxIndex = 0;
+            string _header = "";
+            foreach (var info in weiYi)
+            {
+                maxIndex++;
+                //set （HEADER） IF NEEd.
+                if (_header != info.header)
+                {
+                    if (!info.is_created)
+                    {
+                        if (!string.IsNullOrEmpty(info.header))
+                        {
+                            _header = info.header;
+                            var headers = weiYi.Where(p => p.header == _header); //所有相同header的，旁边全是状态 且是第一条
+                            sbTitle.Append("" );
+                            foreach (var sinInfo in headers)
+                            {
+                                sinInfo.is_created = true;//放这里，不放 foreach list（else语句）中，是为了不重复
+                                if (string.IsNullOrEmpty(sinInfo.column_type))
+                                {
+                                    const string headerTemplate = @"<th data-options=""field:'{0}',width:{1}"" rowspan=""2"" headerAlign=""center"" allowSort=""true"" renderer=""{5}"">{2}</th>
+";
+
+                                    if (AllowEdit)
+                                    {
+                                        sbTitle.Append(string.Format(headerTemplate, sinInfo.name, sinInfo.width * 2, sinInfo.caption, string.IsNullOrEmpty(sinInfo.data_source_type) || string.IsNullOrEmpty(sinInfo.data_source) ? "" : string.Format(" data=\"{0}_data\"", sinInfo.name), string.IsNullOrEmpty(sinInfo.editor) ? "textbox" : sinInfo.editor, sinInfo.data_formatter));
+                                    }
+                                    else
+                                    {
+                                        const string headerTemplateEUI = @"<th field=""{0}"" width=""{1}"" headerAlign=""center"" allowSort=""true""  renderer=""{3}"" >{2}</th>
+";
+                                        sbTitle.Append(string.Format(headerTemplateEUI, sinInfo.name, sinInfo.width * 2, sinInfo.caption, sinInfo.data_formatter));
+                                    }
+                                }
+                                else
+                                {
+                                    const string headerTemplate = @"<th field=""{0}"" width=""{1}"" headerAlign=""center"" allowSort=""true"" type=""{3}"" data=""{0}_data"" class=""{4}"" formatter=""{5}"">{2}</th>
+";
+                                    sbTitle.Append(string.Format(headerTemplate, sinInfo.name, sinInfo.width * 2, sinInfo.caption, sinInfo.column_type, string.IsNullOrEmpty(sinInfo.editor) ? sinInfo.column_type.Replace("column", "") : sinInfo.editor, sinInfo.data_formatter));
+                                }
+                            }
+                        }
+                    }
+                }
+
+                if (info.is_created)
+                {
+                    continue;//如果is_created已经是true了，说明在未知循环中已经完成header生成。
+                }
+
+                if (_header == info.header && !string.IsNullOrEmpty(_header))
+                {
+                    continue;
+                }
+                if (string.IsNullOrEmpty(info.column_type))
+                {
+                    const string template2 = @"<th field=""{0}"" width=""{1}"" headerAlign=""center"" allowSort=""true"" class='{4}' {3} formatter='{5}'>{2}</th>
+";
+                    const string template2EUI = @"<th field=""{0}"" width=""{1}""  headerAlign=""center"" allowSort=""true""  renderer=""{3}"">{2}</th>
+";
+                    if (AllowEdit)
+                    {
+                        sb.Append(string.Format(template2, info.name, info.width * 2, info.caption, string.IsNullOrEmpty(info.data_source_type) || string.IsNullOrEmpty(info.data_source) ? "" : string.Format(" data=\"{0}_data\"", info.name), string.IsNullOrEmpty(info.editor) ? "textbox" : info.editor, info.data_formatter));
+                    }
+                    else
+                    {
+                        sb.Append(string.Format(template2EUI, info.name, info.width * 2, info.caption, info.data_formatter));
+                    }
+                }
+                else
+                {
+                    const string template3 =
+                        @"<th field=""{0}"" width=""{1}"" headerAlign=""center"" allowSort=""true"" type=""{3}"" data=""{0}_data"" class=""{4}"" formatter=""{5}"">{2}</th>
+";
+
+                    sb.Append(string.Format(template3, info.name, info.width * 2, info.caption, info.column_type, info.column_type.Replace("column", ""), info.data_formatter));
+                }
+            }
+
+            return sb.ToString();
+        }
+
+        #endregion
+    }
+}
