@@ -1,8 +1,6 @@
 using System;
 using System.Web;
 using JALDERO.Bussiness;
-using JALDERO.Bussiness.Man;
-using JALDERO.Lite;
 using JALDERO.DBModule;
 
 namespace JALDERO.Web.BackEnd

@@ -11,12 +11,10 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using JALDERO.Bussiness;
 using JALDERO.Bussiness.Sys;
-using JALDERO.Bussiness.Man;
 using JALDERO.DBModule;
 using JALDERO.DBModule.Sys;
 using JALDERO.Common;
 using System.Text;
-using JALDERO.Log;
 
 namespace JALDERO.Web.BackEnd
 {
@@ -152,6 +150,7 @@ namespace JALDERO.Web.BackEnd
                 if (entityForm != null)
                 {
                     DetailsJson = entityForm.detail_json;
+                    CreateDetailInstance(DetailsJson);
                     MasterEntity = entity;
                     if (GetStringFromQueryString("ui", "mini") == "easyui")
                     {

@@ -7,10 +7,7 @@ using JALDERO.DBModule;
 using JALDERO.Common;
 using JALDERO.Bussiness;
 using JALDERO.Bussiness.Sys;
-using JALDERO.Bussiness.Man;
-using JALDERO.Bussiness.Man.SupFee;
 using JALDERO.DataImport;
-using JALDERO.Log;
 
 namespace JALDERO.Web.BackEnd
 { 

@@ -7,18 +7,33 @@ using JALDERO.Bussiness;
 using JALDERO.Bussiness.Sys;
 using JALDERO.DBModule;
 using JALDERO.DBModule.Sys;
-using JALDERO.Entity.DB;
 using System.Security.Cryptography;
-using JALDERO.Log;
 using JALDERO.Common;
-using JALDERO.SysEntity;
 using System.IO;
 
 namespace JALDERO.Web.BackEnd
 {
-    public class BaseMasterPage : System.Web.UI.MasterPage
+    public class BasePage : System.Web.UI.Page
     {
         private NameValueCollection _queryString;
+
+        protected BaseBussnies _bll = new BaseBussnies();
+
+        /// <summary>
+        /// 当前请求上下文
+        /// </summary>
+        public HttpContext FLContext
+        {
+            get { return HttpContext.Current; }
+        }
+
+        /// <summary>
+        /// 客户端IP
+        /// </summary>
+        public string IP
+        {
+            get { return Request.UserHostAddress; }
+        }
 
         public virtual string EntityName
         {

@@ -36,7 +36,7 @@ namespace JALDERO.Web.BackEnd
 				case "getdirs":
 					{
 						//返回目录树
-						string ppath = Server.MapPath("\\");
+						string ppath = Server.MapPath("/");
 						var ret = FileList.GetDirsJson(ppath);
 						Response.Write(ret);
 					}

@@ -6,8 +6,6 @@ using JALDERO.Bussiness;
 using JALDERO.DBModule;
 using JALDERO.DBModule.Sys;
 using JALDERO.Bussiness.Sys;
-using JALDERO.Entity.DB;
-using JALDERO.SysEntity;
 using JALDERO.Common;
 using System.Web.Security;
 

@@ -6,15 +6,11 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using JALDERO.Common;
-using JALDERO.DBModule.MergeTable;
-using JALDERO.Bussiness.MergeTable;
 using JALDERO.Bussiness.Sys;
 using JALDERO.DBModule.Sys;
 using JALDERO.DBModule;
 using JALDERO.Bussiness;
 using System.IO;
-using JALDERO.Entity;
-using JALDERO.Log;
 using JALDERO.DAL;
 using JALDERO.CodeGenerator;
 

@@ -2,7 +2,6 @@ using System.Linq;
 using JALDERO.Bussiness;
 using System.Text;
 using JALDERO.Bussiness.Sys;
-using JALDERO.SysEntity;
 using JALDERO.DBModule.Sys;
 
 // ReSharper disable once CheckNamespace

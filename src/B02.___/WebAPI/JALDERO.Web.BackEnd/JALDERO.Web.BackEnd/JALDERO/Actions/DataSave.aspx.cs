@@ -527,7 +527,7 @@ namespace JALDERO.Web.BackEnd
                 Guid empty = Guid.Empty;
                 strFormID = empty.ToString();
             }
-            t_sys_custom_define_form entityByCondition = this._bll.GetEntityByCondition<t_sys_custom_define_form>("id='" + EscapeSqlValue(strFormID) + "' or master_tablename='" + EscapeSqlValue(strEntity) + "'");
+            t_sys_custom_define_form entityByCondition = this._bll.GetEntityByCondition<t_sys_custom_define_form>("id='" + EscapeSqlValue(strFormID) + "' or master_table='" + EscapeSqlValue(strEntity) + "'");
             if (entityByCondition != null)
             {
                 return this.GetDetailTable(entityByCondition.detail_json);

@@ -1,0 +1,21 @@
+<%@ Page Language="C#" Inherits="JALDERO.Web.BackEnd.DataGrid" %>
+<!DOCTYPE html>
+<html>
+<head runat="server"><meta charset="utf-8" /><title></title></head>
+<body>
+    <h1 id="pageTitle"><%= PageTitle %></h1>
+    <div id="toolbar"><%= BtnItems %><%= ToolBarHtml %></div>
+    <div id="queryItems"><%= QueryHtml %></div>
+    <div id="datagrid" class="mini-datagrid" idField="<%= EntityId %>" url="DataTableJSONList.aspx?entity=<%= EntityName %>" allowCellEdit="<%= AllowEdit.ToString().ToLower() %>">
+        <div property="columns"><%= DataFields %></div>
+    </div>
+    <script type="text/javascript">
+        var entity = "<%= EntityName %>";
+        var quicklyQueryFields = "<%= QuciklyQueryFields %>";
+        var defineCondition = "<%= DefineCondition %>";
+        var editPage = "<%= EditPage %>", editWidth = <%= EditWindowWidth %>, editHeight = <%= EditWindowHeight %>;
+        <%= ColumnDataSource %>
+        <%= List_self_script %>
+    </script>
+</body>
+</html>

@@ -1,0 +1,12 @@
+namespace JALDERO.DBModule.Sys
+{
+    /// <summary>
+    /// 列表SQL
+    /// </summary>
+    public class t_sys_datagrid_sql : BaseEntity
+    {
+        public string entity { get; set; }
+        public string code { get; set; }
+        public string select_sql { get; set; }
+    }
+}

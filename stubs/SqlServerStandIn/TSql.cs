@@ -1,0 +1,50 @@
+// Stand-in for SQL Server: turns the T-SQL that the project sends into SQLite's.
+// Only text outside string literals is changed.
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace SqlServerStandIn
+{
+    public static class TSql
+    {
+        static readonly Regex Literal = new Regex("'(?:[^']|'')*'");
+
+        public static string ToSqlite(string sql)
+        {
+            var result = new StringBuilder();
+            var position = 0;
+            foreach (Match literal in Literal.Matches(sql))
+            {
+                result.Append(Code(sql.Substring(position, literal.Index - position), true)).Append(literal.Value);
+                position = literal.Index + literal.Length;
+            }
+            return result.Append(Code(sql.Substring(position), false)).ToString();
+        }
+
+        private static string Code(string code, bool beforeLiteral)
+        {
+            code = Regex.Replace(code, @"\bisnull\s*\(", "ifnull(", RegexOptions.IgnoreCase);
+            code = Regex.Replace(code, @"\binformation_schema\.", "information_schema_", RegexOptions.IgnoreCase);
+            code = Regex.Replace(code, @"\(\s*max\s*\)", "", RegexOptions.IgnoreCase);
+            code = Regex.Replace(code, @"\bstring_agg\s*\(", "group_concat(", RegexOptions.IgnoreCase);
+            code = Regex.Replace(code, @"\bwithin\s+group\s*\(\s*order\s+by[^)]*\)", "", RegexOptions.IgnoreCase);
+            return beforeLiteral ? Regex.Replace(code, @"(^|\W)N$", "$1") : code;
+        }
+
+        /// <summary>
+        /// The value of a literal argument: 'text', N'text', a number or null.
+        /// </summary>
+        public static object LiteralValue(string token)
+        {
+            if (token.StartsWith("N'") || token.StartsWith("n'"))
+            {
+                token = token.Substring(1);
+            }
+            if (token.StartsWith("'"))
+            {
+                return token.Substring(1, token.Length - 2).Replace("''", "'");
+            }
+            return token.ToLower() == "null" ? (object)System.DBNull.Value : token;
+        }
+    }
+}
