@@ -135,6 +135,25 @@ namespace JALDERO.Tests
         {
             return new JavaScriptSerializer().Deserialize<List<Dictionary<string, object>>>(json);
         }
+
+        public static Dictionary<string, object> Object(string json)
+        {
+            return new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(json);
+        }
+
+        /// <summary>
+        /// A new table t_test_... (id, code, qty) holding the rows C1..Cn with qty 1..n.
+        /// </summary>
+        public static string Table(HttpClient client, int rows)
+        {
+            var name = "t_test_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Exec(client, string.Format("create table {0} (id uniqueidentifier not null primary key, code nvarchar(20) not null, qty int null)", name));
+            for (var i = 1; i <= rows; i++)
+            {
+                Exec(client, string.Format("insert into {0} (id, code, qty) values (newid(), 'C{1}', {1})", name, i));
+            }
+            return name;
+        }
     }
 
     [CollectionDefinition("site")]
