@@ -30,9 +30,12 @@ namespace JALDERO.DataImport
                 }
                 while (reader.Read())
                 {
-                    var values = new object[reader.FieldCount];
-                    reader.GetValues(values);
-                    dt.Rows.Add(values);
+                    var row = dt.NewRow();
+                    for (var i = 0; i < dt.Columns.Count; i++)
+                    {
+                        row[i] = reader.GetValue(i);
+                    }
+                    dt.Rows.Add(row);
                 }
             }
             return dt;
