@@ -150,8 +150,8 @@ namespace JALDERO.Web.BackEnd
                 if (entityForm != null)
                 {
                     DetailsJson = entityForm.detail_json;
-                    CreateDetailInstance(DetailsJson);
                     MasterEntity = entity;
+                    CreateDetailInstance(DetailsJson);
                     if (GetStringFromQueryString("ui", "mini") == "easyui")
                     {
                         UIHtml = entityForm.web_form_content.Replace("mini", "easyui");
