@@ -13,13 +13,16 @@ RUN_DIR=$(realpath "${RUN_DIR:-run}")
 
 stop() {
     if [ -f "$RUN_DIR/apache.pid" ]; then
-        apache2 -f "$RUN_DIR/apache.conf" -k stop
-        while [ -f "$RUN_DIR/apache.pid" ]; do sleep 0.2; done
+        if apache2 -f "$RUN_DIR/apache.conf" -k stop; then
+            while [ -f "$RUN_DIR/apache.pid" ]; do sleep 0.2; done
+        fi
+        rm -f "$RUN_DIR/apache.pid"
     fi
     if [ -f "$RUN_DIR/fastcgi.pid" ]; then
         pid=$(cat "$RUN_DIR/fastcgi.pid")
         kill "$pid" 2>/dev/null || true
-        while kill -0 "$pid" 2>/dev/null; do sleep 0.2; done
+        for _ in $(seq 1 50); do kill -0 "$pid" 2>/dev/null && sleep 0.2; done
+        kill -9 "$pid" 2>/dev/null || true
         rm -f "$RUN_DIR/fastcgi.pid"
     fi
 }
