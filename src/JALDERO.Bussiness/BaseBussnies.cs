@@ -230,14 +230,14 @@ namespace JALDERO.Bussiness
         }
 
         /// <summary>
-        /// 保存实体的SQL(主键已存在为update，否则为insert)，前后各有;，可拼接成一批执行
+        /// 保存实体的SQL(主键已存在为update，否则为insert)，独占一行，可拼接成一批执行
         /// </summary>
         public string GetSqlCommand(BaseEntity entity)
         {
             var key = entity.GetTableKeyField();
             var value = Globals.GetPropertyValue(entity, key);
             var exists = key != "" && Convert.ToString(value) != "" && Convert.ToInt32(GetDataBySqlComm(string.Format("select count(*) from {0} where {1}={2}", entity.GetTableName(), key, SqlValue(value))).Rows[0][0]) > 0;
-            return ";" + (exists ? GetUpdateSql(entity) : GetInsertSql(entity)) + ";\r\n";
+            return "\r\n" + (exists ? GetUpdateSql(entity) : GetInsertSql(entity)) + "\r\n";
         }
 
         private DataColumnCollection GetColumns(BaseEntity entity)
