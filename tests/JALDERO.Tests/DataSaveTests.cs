@@ -39,7 +39,11 @@ namespace JALDERO.Tests
             Assert.NotEqual("", row["add_time"]);
             Assert.Equal("1", Save("action=update&entity=t_set_datagrid", "{\"id\":\"" + row["id"] + "\",\"entity\":\"" + entity + "\",\"name\":\"a\",\"caption\":\"A2\"}"));
             Assert.Equal("A2,B", Captions(entity));
-            Assert.Equal(3, SiteFixture.Query(_client, "select action from t_sys_data_log where content like '%" + entity + "%'").Count);
+            Assert.Equal("1", Save("action=&entity=t_set_entity", "{\"table_name\":\"" + entity + "\",\"edit_page\":\"a.html\"}"));
+            var id = SiteFixture.Query(_client, "select id from t_set_entity where table_name='" + entity + "'").Single()["id"];
+            Assert.Equal("1", Save("action=update&entity=t_set_entity", "{\"id\":\"" + id + "\",\"table_name\":\"" + entity + "\",\"edit_page\":\"b.html\"}"));
+            Assert.Equal("b.html", SiteFixture.Query(_client, "select edit_page from t_set_entity where table_name='" + entity + "'").Single()["edit_page"]);
+            Assert.Equal(5, SiteFixture.Query(_client, "select action from t_sys_data_log where content like '%" + entity + "%'").Count);
         }
 
         [Fact]

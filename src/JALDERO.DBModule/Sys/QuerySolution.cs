@@ -7,6 +7,7 @@ namespace JALDERO.DBModule.Sys
     /// </summary>
     public class QuerySolution : BaseEntity
     {
+        public Guid id { get; set; }
         public Guid? add_user { get; set; }
         public Guid? FunctionID { get; set; }
         public string IsDefault { get; set; }

@@ -1,3 +1,5 @@
+using System;
+
 namespace JALDERO.DBModule.Sys
 {
     /// <summary>
@@ -5,6 +7,7 @@ namespace JALDERO.DBModule.Sys
     /// </summary>
     public class t_set_entity : BaseEntity
     {
+        public Guid id { get; set; }
         public string table_name { get; set; }
         public string edit_self_script { get; set; }
         public string list_self_script { get; set; }

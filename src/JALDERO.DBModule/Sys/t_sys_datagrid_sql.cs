@@ -1,3 +1,5 @@
+using System;
+
 namespace JALDERO.DBModule.Sys
 {
     /// <summary>
@@ -5,6 +7,7 @@ namespace JALDERO.DBModule.Sys
     /// </summary>
     public class t_sys_datagrid_sql : BaseEntity
     {
+        public Guid id { get; set; }
         public string entity { get; set; }
         public string code { get; set; }
         public string select_sql { get; set; }

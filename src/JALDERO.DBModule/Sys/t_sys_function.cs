@@ -7,7 +7,7 @@ namespace JALDERO.DBModule.Sys
     /// </summary>
     public class t_sys_function : BaseEntity
     {
-        public Guid? function_id { get; set; }
+        public Guid function_id { get; set; }
         public string name { get; set; }
     }
 }
