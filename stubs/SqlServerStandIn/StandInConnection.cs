@@ -1,7 +1,7 @@
 // Stand-in for SQL Server: a connection to a SQLite file. Connection string keys:
 // "Data Source" (the database file) and "Schema Script" (T-SQL, batches split on GO lines,
 // run when the file does not exist yet); |DataDirectory| is the application's App_Data.
-// Each connection defines the INFORMATION_SCHEMA views that the project reads.
+// Each connection enforces foreign keys and defines the INFORMATION_SCHEMA views that the project reads.
 using System;
 using System.Data;
 using System.Data.Common;
@@ -16,6 +16,7 @@ namespace SqlServerStandIn
         static readonly object CreateLock = new object();
 
         const string InformationSchema = @"
+pragma foreign_keys = on;
 create temp view information_schema_columns as
 select m.name as table_name, p.name as column_name,
  lower(case when instr(p.type, '(') > 0 then substr(p.type, 1, instr(p.type, '(') - 1) else p.type end) as data_type,
@@ -43,6 +44,7 @@ from main.sqlite_master m join pragma_foreign_key_list(m.name) f where m.type = 
         {
             SqliteFunction.RegisterFunction(typeof(GetDateFunction));
             SqliteFunction.RegisterFunction(typeof(NewIdFunction));
+            SqliteFunction.RegisterFunction(typeof(StringAggFunction));
         }
 
         internal SqliteConnection Inner

@@ -1,6 +1,7 @@
 // Stand-in for SQL Server: turns the T-SQL that the project sends into SQLite's.
 // Only text outside string literals is changed. T-SQL ends a statement at a line break
 // too: a line that starts an insert, update or delete starts a new SQLite statement.
+// string_agg(value, separator) within group (order by key) becomes string_agg(value, separator, key).
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -28,8 +29,7 @@ namespace SqlServerStandIn
             code = Regex.Replace(code, @"\binformation_schema\.", "information_schema_", RegexOptions.IgnoreCase);
             code = Regex.Replace(code, @"\(\s*max\s*\)", "", RegexOptions.IgnoreCase);
             code = Regex.Replace(code, @"\n(\s*)(insert|update|delete)\b", "\n$1;$2", RegexOptions.IgnoreCase);
-            code = Regex.Replace(code, @"\bstring_agg\s*\(", "group_concat(", RegexOptions.IgnoreCase);
-            code = Regex.Replace(code, @"\bwithin\s+group\s*\(\s*order\s+by[^)]*\)", "", RegexOptions.IgnoreCase);
+            code = Regex.Replace(code, @"\)\s*within\s+group\s*\(\s*order\s+by\s+([^)]*)\)", ", $1)", RegexOptions.IgnoreCase);
             return beforeLiteral ? Regex.Replace(code, @"(^|\W)N$", "$1") : code;
         }
 

@@ -93,6 +93,7 @@ namespace JALDERO.Tests
             Assert.Equal("1", Save("action=insert&entity=" + master, "{\"id\":\"" + id + "\",\"code\":\"M\"}[@@@][{\"id\":\"\",\"master_id\":\"" + id + "\",\"name\":\"a\"},{\"id\":\"\",\"master_id\":\"" + id + "\",\"name\":\"b\"}]"));
             Assert.Equal("a,b", names());
             Assert.Equal("1", Save("action=update&entity=" + master, "{\"id\":\"" + id + "\",\"code\":\"M2\"}[@@@][{\"id\":\"\",\"master_id\":\"" + id + "\",\"name\":\"c\"}]"));
+            Assert.Contains("FOREIGN KEY constraint failed", SiteFixture.Get(_client, "DataSave.aspx?action=delete&entity=" + master + "&id=" + id));
             Assert.Equal("c", names());
             Assert.Equal("M2", SiteFixture.Query(_client, "select code from " + master)[0]["code"]);
             Assert.Equal("1", SiteFixture.Get(_client, "DataSave.aspx?action=delete&entity=" + detail + "&id=" + SiteFixture.Query(_client, "select id from " + detail)[0]["id"]));

@@ -99,14 +99,14 @@ namespace JALDERO.Tests
         }
 
         /// <summary>
-        /// A function over a new table with the buttons add and del (the user user_id may use add), its columns and settings.
+        /// A function over a new table with the buttons del and add, inserted out of their sort order (the user user_id may use add), its columns and settings.
         /// </summary>
         string Grid(Guid function, Guid user)
         {
             var table = SiteFixture.Table(_client, 0);
             Exec("insert into t_sys_function (function_id, name) values ('{0}', '订单')", function);
-            Exec("insert into t_sys_function_operation (id, function_id, name, caption, action, iconcss, place, sort) values (newid(), '{0}', 'add', '新增', 'add', 'icon-add', 'top', 1)", function);
-            Exec("insert into t_sys_function_operation (id, function_id, name, caption, action, iconcss, place, sort) values (newid(), '{0}', 'del', '删除', 'del()', 'icon-del', 'top', 2)", function);
+            Exec("insert into t_sys_function_operation (id, function_id, name, caption, action, iconcss, place, sort) values (newid(), '{0}', 'add', '新增', 'add', 'icon-add', 'top', 2)", function);
+            Exec("insert into t_sys_function_operation (id, function_id, name, caption, action, iconcss, place, sort) values (newid(), '{0}', 'del', '删除', 'del()', 'icon-del', 'top', 1)", function);
             Exec("insert into t_sys_user_function (id, user_id, function_id, bar_items) values (newid(), '{0}', '{1}', 'add')", user, function);
             Exec("insert into t_set_datagrid (id, function_id, entity, name, caption, width, sort, data_type, is_visiable, is_query, data_source_type, data_source) values (newid(), '{0}', '{1}', 'code', '编码', 80, 1, 'nvarchar', 'Y', 'Y', 'sql', 'select ''a'' as id')", function, table);
             Exec("insert into t_set_datagrid (id, function_id, entity, name, caption, width, sort, header, data_type, is_visiable, data_source_type, data_source) values (newid(), '{0}', '{1}', 'qty', '数量', 60, 2, '明细', 'int', 'Y', 'json', '[1,2]')", function, table);
@@ -128,7 +128,7 @@ namespace JALDERO.Tests
             var table = Grid(function, new Guid("6f9619ff-8b86-d011-b42d-00c04fc964ff"));
             var page = SiteFixture.Get(_client, "DataGrid.aspx?allowedit=true&entity=" + table + "&functionid=" + function);
             Assert.Contains("<h1 id=\"pageTitle\">订单</h1>", page);
-            Assert.Contains("<div id=\"toolbar\"><a class=\"mini-button\"  iconcls=\"icon-add\" plain=\"true\"  onclick=\"add\" id=\"add\" place=\"top\">新增</a><a class=\"mini-button\"  iconcls=\"icon-del\" plain=\"true\"  onclick=\"del()\" id=\"del\" place=\"top\">删除</a><a id=\"extra\"></a></div>", page);
+            Assert.Contains("<div id=\"toolbar\"><a class=\"mini-button\"  iconcls=\"icon-del\" plain=\"true\"  onclick=\"del()\" id=\"del\" place=\"top\">删除</a><a class=\"mini-button\"  iconcls=\"icon-add\" plain=\"true\"  onclick=\"add\" id=\"add\" place=\"top\">新增</a><a id=\"extra\"></a></div>", page);
             Assert.Contains("<div property=\"columns\"><div field=\"code\"  name=\"code\"  width=\"80\" headerAlign=\"center\" allowSort=\"true\">编码<input property=\"editor\" class=\"mini-textbox\" style=\"width:100%;\"  data=\"code_data\"", page);
             Assert.Contains("<div header=\"明细\"><div property=\"columns\"><div field=\"qty\" name=\"qty\" width=\"60\"", page);
             Assert.Contains("数量<input property=\"editor\"", page);
