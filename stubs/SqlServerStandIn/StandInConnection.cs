@@ -15,7 +15,7 @@ namespace SqlServerStandIn
     {
         static readonly object CreateLock = new object();
 
-        const string InformationSchema = @"
+        const string ConnectionSetup = @"
 pragma foreign_keys = on;
 create temp view information_schema_columns as
 select m.name as table_name, p.name as column_name,
@@ -122,7 +122,7 @@ from main.sqlite_master m join pragma_foreign_key_list(m.name) f where m.type = 
         {
             _inner = new SqliteConnection("Data Source=" + path + ";BinaryGUID=False");
             _inner.Open();
-            using (var command = new SqliteCommand(InformationSchema, _inner))
+            using (var command = new SqliteCommand(ConnectionSetup, _inner))
             {
                 command.ExecuteNonQuery();
             }
