@@ -11,6 +11,7 @@ using JALDERO.DBModule;
 using JALDERO.DataImport;
 using JALDERO.CodeGenerator;
 using JALDERO.Common;
+using JALDERO.DAL;
 using System.Text;
 
 namespace JALDERO.Web.BackEnd
@@ -97,7 +98,7 @@ namespace JALDERO.Web.BackEnd
                 case "CommonDataImport": //导入数据
                     string importEntity = GetStringFromQueryString("table", "");
                     string path = GetStringFromQueryString("file", "");
-                    string fullPath = Server.MapPath("/") + "Upload/" + path;
+                    string fullPath = FileHelper.GetPathInFolder(Server.MapPath("/") + "Upload/", path);
 
                     DataImportBase importer = new DataImportBase();
                     System.Data.DataTable data = importer.GetExeclTable(fullPath);
@@ -160,7 +161,7 @@ namespace JALDERO.Web.BackEnd
 
         private void RunPrc(string procName, string parameters){   
                    
-            object[] paras = parameters.Split(',');          
+            object[] paras = string.IsNullOrEmpty(parameters) ? new object[0] : parameters.Split(',');
             try
             {               
                     IResultSet rs = _bll.RunProcedure(procName, paras);
@@ -185,7 +186,7 @@ namespace JALDERO.Web.BackEnd
         private void RunPrc2(string procName, string parameters)
         {
 
-            object[] paras = parameters.Split(',');
+            object[] paras = string.IsNullOrEmpty(parameters) ? new object[0] : parameters.Split(',');
             try
             {
                 string para = string.Empty;
@@ -201,7 +202,7 @@ namespace JALDERO.Web.BackEnd
                         para = para + ",'" + p.ToString().Replace("'", "''") + "'";
                     }
                 }
-                System.Data.DataTable dt = _bll.GetDataBySqlComm(string.Format("exec {0} {1}",procName, para));
+                System.Data.DataTable dt = _bll.GetDataBySqlComm(string.Format("exec {0} {1}", DbSql.QuoteName(procName), para));
                 string json = Globals.DataTableToJSON(dt);
                 Response.Write(json);
             }

@@ -13,6 +13,12 @@ namespace JALDERO.Web.BackEnd
 { 
     public partial class UploadFile : BasePage
     {
+        /// <summary>
+        /// 不允许上传的文件类型：服务器上可执行的程序与脚本
+        /// </summary>
+        public static readonly string[] ForbiddenExtensions = new string[] { "exe", "dll", "aspx", "asp", "jar","com","bat","php","jsp","html","htm",
+            "ashx", "asmx", "ascx", "asax", "master", "svc", "axd", "rem", "soap", "cshtml", "vbhtml", "config", "asa", "cer", "shtml", "stm", "phtml", "jspx", "cgi", "pl" };
+
         protected void Page_Load(object sender, EventArgs e)
         {            
             string type =GetStringFromQueryString("action","");
@@ -28,18 +34,18 @@ namespace JALDERO.Web.BackEnd
         {
             if (type!="")
             {
-                string[] exts = new string[] { "exe", "dll", "aspx", "asp", "jar","com","bat","php","jsp","html","htm" };
+                string[] exts = ForbiddenExtensions;
                 HttpPostedFile fileData = this.FLContext.Request.Files.Count > 0 ? this.FLContext.Request.Files[0] : null;
                 Response.Clear();               
 
                 if (Request.Files .Count >0 && !Globals .IIFExistExtension(fileData .FileName,exts))
                 {
                     HttpPostedFile file = Request.Files[0];                   
-                    string path = "/upload/" + entity + "/" + DateTime.Now.ToString("yyyyMMdd") + "/" + DateTime.Now.ToString("HHmmssfff") + file.FileName.Substring(file.FileName.LastIndexOf("."));
+                    string path = "/upload/" + entity + "/" + DateTime.Now.ToString("yyyyMMdd") + "/" + DateTime.Now.ToString("HHmmssfff") + System.IO.Path.GetExtension(file.FileName);
                     string dir = FileHelper.GetFileDir(path);
                     string ext = Globals.GetExtensions(path);
                     string sourceFileName = file.FileName;
-                    string saveDir = FileHelper.GetFileDir(Server.MapPath("~" + path));
+                    string saveDir = FileHelper.GetFileDir(FileHelper.GetPathInFolder(Server.MapPath("~/upload/"), Server.MapPath("~" + path)));
                     if (!System.IO.Directory.Exists(saveDir))
                     {
                         System.IO.Directory.CreateDirectory(saveDir);                          

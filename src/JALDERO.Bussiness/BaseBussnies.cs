@@ -190,7 +190,7 @@ namespace JALDERO.Bussiness
         public IResultSet RunProcedure(string name, object[] parameters)
         {
             var names = Enumerable.Range(0, parameters.Length).Select(i => "@p" + i);
-            return new DataTableResultSet(Db.GetDataTable(string.Format("exec {0} {1}", name, string.Join(",", names)), parameters));
+            return new DataTableResultSet(Db.GetDataTable(string.Format("exec {0} {1}", DbSql.QuoteName(name), string.Join(",", names)), parameters));
         }
 
         public void delete(string condition)

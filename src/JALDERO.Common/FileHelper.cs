@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Text;
 
@@ -30,6 +31,20 @@ namespace JALDERO.Common
         {
             Directory.CreateDirectory(GetFileDir(path));
             File.WriteAllText(path, content ?? "", string.IsNullOrEmpty(encoding) ? new UTF8Encoding(false) : Encoding.GetEncoding(encoding));
+        }
+
+        /// <summary>
+        /// folder下的完整路径(path可为相对folder的路径或完整路径)；不在folder下时抛出异常
+        /// </summary>
+        public static string GetPathInFolder(string folder, string path)
+        {
+            var root = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            var fullPath = Path.GetFullPath(Path.Combine(root, path));
+            if (!fullPath.StartsWith(root, StringComparison.Ordinal))
+            {
+                throw new UnauthorizedAccessException(string.Format("{0}不在{1}下", path, folder));
+            }
+            return fullPath;
         }
     }
 }

@@ -16,11 +16,8 @@ namespace JALDERO.Common
             var date = dateFormat == "" ? "" : DateTime.Now.ToString(dateFormat);
             var key = (name + prefix + date).Replace("'", "''");
             var db = new DbSql();
-            if (db.ExecuteSql(string.Format("update t_sys_sequence set current_value = current_value + 1 where name = '{0}'", key)) == 0)
-            {
-                db.ExecuteSql(string.Format("insert into t_sys_sequence (name, current_value) values ('{0}', 1)", key));
-            }
-            var value = db.GetDataTable(string.Format("select current_value from t_sys_sequence where name = '{0}'", key)).Rows[0][0];
+            db.ExecuteSql(string.Format("insert into t_sys_sequence (name, current_value) select '{0}', 0 where not exists (select 1 from t_sys_sequence with (updlock, holdlock) where name = '{0}')", key));
+            var value = db.GetDataTable(string.Format("update t_sys_sequence set current_value = current_value + 1 output inserted.current_value where name = '{0}'", key)).Rows[0][0];
             int digits;
             int.TryParse(length, out digits);
             return prefix + date + value.ToString().PadLeft(digits, '0');

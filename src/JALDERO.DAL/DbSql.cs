@@ -41,6 +41,14 @@ namespace JALDERO.DAL
             return command;
         }
 
+        /// <summary>
+        /// 表名、列名、存储过程名加方括号(同QUOTENAME)，多段名逐段加
+        /// </summary>
+        public static string QuoteName(string name)
+        {
+            return "[" + (name ?? "").Replace("]", "]]").Replace(".", "].[") + "]";
+        }
+
         #endregion
 
         #region 执行

@@ -2,7 +2,8 @@
 // "CREATE PROCEDURE name @a type, .. AS body" keeps the procedure in the table sys_procedures;
 // "EXEC name args" and CommandType.StoredProcedure run the kept body with the arguments bound
 // to the procedure's parameters in order; "sp_helptext name" returns the text of a kept
-// procedure or of a view, one row a line.
+// procedure or of a view, one row a line. A statement with "output inserted.column" runs in a
+// transaction of its own, and its rows are handed out once it is committed, as SQL Server does.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -16,7 +17,7 @@ namespace SqlServerStandIn
     public class StandInCommand : DbCommand
     {
         static readonly Regex CreateProcedure = new Regex(@"^\s*create\s+proc(?:edure)?\s+(?:dbo\.)?\[?(\w+)\]?(.*?)\bas\b(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-        static readonly Regex Exec = new Regex(@"^\s*exec(?:ute)?\s+(?:dbo\.)?\[?(\w+)\]?(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        static readonly Regex Exec = new Regex(@"^\s*exec(?:ute)?\s+(?:\[?dbo\]?\.)?\[?(\w+)\]?(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         static readonly Regex HelpText = new Regex(@"^\s*(?:exec\s+)?sp_helptext\s+(?:N?'(.*)'|(\S+))\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         static readonly Regex Argument = new Regex(@"N?'(?:[^']|'')*'|[^,\s]+");
 
@@ -72,7 +73,38 @@ namespace SqlServerStandIn
             {
                 return HelpTextTable(help.Groups[1].Success ? help.Groups[1].Value.Replace("''", "'") : help.Groups[2].Value).CreateDataReader();
             }
+            if (TSql.Output.IsMatch(CommandText))
+            {
+                return Returning().CreateDataReader();
+            }
             return ToSqlite().ExecuteReader(behavior);
+        }
+
+        /// <summary>
+        /// The rows of an "output inserted" statement, read before its commit and handed out after it:
+        /// SQLite's own commit at the end of the statement may meet a reader and run the statement again.
+        /// </summary>
+        private DataTable Returning()
+        {
+            using (var transaction = _connection.Inner.BeginTransaction(IsolationLevel.Serializable))
+            {
+                var table = new DataTable();
+                using (var reader = ToSqlite().ExecuteReader())
+                {
+                    for (var i = 0; i < reader.FieldCount; i++)
+                    {
+                        table.Columns.Add(reader.GetName(i), typeof(object));
+                    }
+                    while (reader.Read())
+                    {
+                        var values = new object[reader.FieldCount];
+                        reader.GetValues(values);
+                        table.Rows.Add(values);
+                    }
+                }
+                transaction.Commit();
+                return table;
+            }
         }
 
         private SqliteCommand Sqlite(string sql)

@@ -2,6 +2,8 @@
 // Only text outside string literals is changed. T-SQL ends a statement at a line break
 // too: a line that starts an insert, update or delete starts a new SQLite statement.
 // string_agg(value, separator) within group (order by key) becomes string_agg(value, separator, key).
+// The table hints with (updlock, holdlock) are dropped (SQLite writes one at a time), and
+// "update .. output inserted.column where .." becomes "update .. where .. returning column".
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -10,9 +12,15 @@ namespace SqlServerStandIn
     public static class TSql
     {
         static readonly Regex Literal = new Regex("'(?:[^']|'')*'");
+        internal static readonly Regex Output = new Regex(@"\boutput\s+inserted\.(\w+)\s+", RegexOptions.IgnoreCase);
 
         public static string ToSqlite(string sql)
         {
+            var output = Output.Match(sql);
+            if (output.Success)
+            {
+                sql = sql.Remove(output.Index, output.Length).TrimEnd() + " returning " + output.Groups[1].Value;
+            }
             var result = new StringBuilder();
             var position = 0;
             foreach (Match literal in Literal.Matches(sql))
@@ -28,6 +36,7 @@ namespace SqlServerStandIn
             code = Regex.Replace(code, @"\bisnull\s*\(", "ifnull(", RegexOptions.IgnoreCase);
             code = Regex.Replace(code, @"\binformation_schema\.", "information_schema_", RegexOptions.IgnoreCase);
             code = Regex.Replace(code, @"\(\s*max\s*\)", "", RegexOptions.IgnoreCase);
+            code = Regex.Replace(code, @"\bwith\s*\(\s*updlock\s*,\s*holdlock\s*\)", "", RegexOptions.IgnoreCase);
             code = Regex.Replace(code, @"\n(\s*)(insert|update|delete)\b", "\n$1;$2", RegexOptions.IgnoreCase);
             code = Regex.Replace(code, @"\)\s*within\s+group\s*\(\s*order\s+by\s+([^)]*)\)", ", $1)", RegexOptions.IgnoreCase);
             return beforeLiteral ? Regex.Replace(code, @"(^|\W)N$", "$1") : code;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using Xunit;
 
@@ -37,6 +38,8 @@ namespace JALDERO.Tests
             Assert.Equal("{stuats:1,msg:'1',returnValue:'x'}", Action("action=runProc&entity=proc&procName=" + name + "&parameters=x,3"));
             Assert.Equal("[{\"a\":\"y\",\"b\":8}]", Action("action=runProc&entity=proc2&procName=" + name + "&parameters=y,4"));
             Assert.StartsWith("{stuats:0,msg:'", Action("action=runProc&entity=proc&procName=p_none&parameters=x"));
+            SiteFixture.Exec(_client, "create procedure " + name + "_n\r\nas\r\nselect 'z' as a");
+            Assert.Equal("{stuats:1,msg:'1',returnValue:'z'}", Action("action=runProc&entity=proc&procName=" + name + "_n"));
         }
 
         [Fact]
@@ -104,6 +107,9 @@ namespace JALDERO.Tests
             Assert.Equal("PO" + date + "0002", Action("action=getSequence&para=" + name + ",PO,yyyyMMdd,4"));
             Assert.Equal("SO01", Action("action=getSequence&para=" + name + ",SO,,2"));
             Assert.Equal("3", Action("action=getSequence&para=" + name));
+            ServicePointManager.FindServicePoint(new Uri(_site.BaseUrl)).ConnectionLimit = 40;
+            var numbers = Enumerable.Range(0, 40).Select(i => _site.Client(false).GetStringAsync("DataAction.aspx?action=getSequence&para=" + name + "p")).ToList();
+            Assert.Equal(Enumerable.Range(1, 40), numbers.Select(p => int.Parse(p.Result)).OrderBy(p => p));
         }
 
         static MultipartFormDataContent Multipart(string name, byte[] content)
@@ -125,6 +131,7 @@ namespace JALDERO.Tests
             Assert.Equal("AB", File.ReadAllText(_site.SiteDir + row["path"] + "/" + row["name"]));
             var kept = SiteFixture.Query(_client, "select source_file_name, ext, size, field, function_id, add_user from t_sys_files where id='" + row["id"] + "'").Single();
             Assert.Equal(new object[] { "a.txt", "txt", 2, "photo", id, "6f9619ff-8b86-d011-b42d-00c04fc964ff" }, kept.Values);
+            Assert.Equal("", SiteFixture.Object(Upload("action=upload&entity=t_doc", "README", new byte[] { 65 }))["ext"]);
         }
 
         [Fact]
@@ -134,7 +141,7 @@ namespace JALDERO.Tests
             var sheet = File.ReadAllBytes(Path.Combine(_site.Root, "tests", "JALDERO.Tests", "data", "items.xlsx"));
             Assert.Equal("import", SiteFixture.Object(Upload("action=import&entity=" + table, "items.xlsx", sheet))["action_code"]);
             Assert.Equal(2, SiteFixture.Query(_client, "select * from " + table).Count);
-            foreach (var name in new[] { "a.exe", "b.aspx", "c.PHP", "d.html" })
+            foreach (var name in new[] { "a.exe", "b.aspx", "c.PHP", "d.html", "e.ashx" })
             {
                 Assert.Equal("no file", Upload("action=upload&entity=" + table, name, new byte[] { 1 }));
             }
@@ -147,6 +154,9 @@ namespace JALDERO.Tests
             var name = Guid.NewGuid() + ".txt";
             Assert.Equal("\"0\"", _client.PostAsync("api/UploadApi", Multipart(name, new byte[] { 67 })).Result.Content.ReadAsStringAsync().Result);
             Assert.Equal("C", File.ReadAllText(Path.Combine(_site.SiteDir, "Content", "uploads", name)));
+            _site.Client(false).PostAsync("api/UploadApi", Multipart("a" + name, new byte[] { 67 })).Wait();
+            Assert.Equal("\"\"", _client.PostAsync("api/UploadApi", Multipart(name + ".aspx", new byte[] { 67 })).Result.Content.ReadAsStringAsync().Result);
+            Assert.Equal(new[] { name }, Directory.GetFiles(Path.Combine(_site.SiteDir, "Content", "uploads"), "*" + name + "*").Select(Path.GetFileName));
             Assert.Equal("\"\"", _client.PostAsync("api/UploadApi", new MultipartFormDataContent()).Result.Content.ReadAsStringAsync().Result);
         }
     }

@@ -115,6 +115,12 @@ namespace JALDERO.Tests
             var ids = string.Join(",", SiteFixture.Query(_client, "select id from " + table + " where code<>'B3'").Select(p => p["id"]));
             Assert.Equal("1", SiteFixture.Get(_client, "DataSave.aspx?action=singleupdate&entity=" + table + "&field=qty&value=7&json=" + ids));
             Assert.Equal("7,7,", string.Join(",", SiteFixture.Query(_client, "select qty from " + table + " order by code").Select(p => p["qty"])));
+            Assert.Equal("code长度不能超过20!", SiteFixture.Post(_client, "DataSave.aspx?action=batch&flag=1&entity=" + table, "json", "[{\"id\":\"\",\"code\":\"" + new string('x', 21) + "\"},{\"id\":\"\",\"code\":\"B4\"}]"));
+            Assert.Equal(3, SiteFixture.Query(_client, "select code from " + table).Count);
+            SiteFixture.Exec(_client, "create table " + table + "_o (id uniqueidentifier not null primary key, [order] int null)");
+            SiteFixture.Exec(_client, "insert into " + table + "_o (id, [order]) values ('" + old + "', 1)");
+            Assert.Equal("1", SiteFixture.Get(_client, "DataSave.aspx?action=singleupdate&entity=" + table + "_o&field=order&value=2&json=" + old));
+            Assert.Equal(2, SiteFixture.Query(_client, "select [order] from " + table + "_o")[0]["order"]);
         }
 
         [Fact]
@@ -134,6 +140,9 @@ namespace JALDERO.Tests
             var folder = Path.Combine(_site.SiteDir, "Scripts", "AppJs") + "/";
             SiteFixture.Post(_client, "DataSave.aspx?action=createFile", "path", folder, "file", name, "content", "var a = 1;");
             Assert.Equal("var a = 1;", File.ReadAllText(folder + name));
+            var outside = Path.GetDirectoryName(_site.SiteDir) + "/";
+            SiteFixture.Post(_client, "DataSave.aspx?action=createFile", "path", outside, "file", name, "content", "var a = 1;");
+            Assert.False(File.Exists(outside + name));
             SiteFixture.Get(_client, "DataSave.aspx?action=deleteFile&path=/Scripts/AppJs/&file=" + name);
             Assert.False(File.Exists(folder + name));
         }

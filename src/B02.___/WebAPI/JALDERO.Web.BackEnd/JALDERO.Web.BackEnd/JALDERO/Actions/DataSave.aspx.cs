@@ -102,7 +102,7 @@ namespace JALDERO.Web.BackEnd
                     {
                         string str10 = base.Request["path"];
                         string str11 = base.Request["file"];
-                        FileHelper.GenerateFile(str10 + str11, base.Request["content"], "");
+                        FileHelper.GenerateFile(FileHelper.GetPathInFolder(base.MapPath("~/"), str10 + str11), base.Request["content"], "");
                         break;
                     }
                     case "deleteFile":
@@ -305,7 +305,7 @@ namespace JALDERO.Web.BackEnd
         private void DeleteFile(string FilePath, string File)
         {
             string path = base.MapPath(FilePath);
-            System.IO.File.Delete(path + File);
+            System.IO.File.Delete(FileHelper.GetPathInFolder(base.MapPath("~/"), path + File));
         }
 
         public void Delete(string table, string json)
@@ -597,7 +597,7 @@ namespace JALDERO.Web.BackEnd
                     entity["edit_time"] = DateTime.Now;
                 }
                 relation.entity = entity;
-                msg = relation.CheckData(entity, this);
+                msg += relation.CheckData(entity, this);
                 builder.Append(relation.GetSqlCommand(entity));
             }
             return builder.ToString();
@@ -619,7 +619,7 @@ namespace JALDERO.Web.BackEnd
                 {
                     if (!string.IsNullOrEmpty(data.key_value))
                     {
-                        builder.AppendLine(string.Format("delete from {0} where {1}='{2}'", data.table, data.key_field, EscapeSqlValue(data.key_value)));
+                        builder.AppendLine(string.Format("delete from {0} where {1}='{2}'", DbSql.QuoteName(data.table), DbSql.QuoteName(data.key_field), EscapeSqlValue(data.key_value)));
                     }
                 }
             }
@@ -775,7 +775,7 @@ namespace JALDERO.Web.BackEnd
                 while (index < strArray3.Length)
                 {
                     string pk = strArray3[index];
-                    builder.AppendLine(string.Format(format, new object[] { table, field, EscapeSqlValue(value), entity.TableKeyField, EscapeSqlValue(pk) }));
+                    builder.AppendLine(string.Format(format, new object[] { DbSql.QuoteName(table), DbSql.QuoteName(field), EscapeSqlValue(value), DbSql.QuoteName(entity.TableKeyField), EscapeSqlValue(pk) }));
                     index++;
                 }
                 this._bll.entity = entity;
