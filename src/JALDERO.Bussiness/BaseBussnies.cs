@@ -72,13 +72,13 @@ namespace JALDERO.Bussiness
 
         private string GetOrderBy(string defaultOrder)
         {
-            var order = string.IsNullOrEmpty(Order) ? defaultOrder : Order;
+            var order = string.IsNullOrEmpty(Order) ? defaultOrder : string.Join(",", Order.Split(',').Select(p => DbSql.QuoteName(p.Trim())));
             return order + (Desc == "Yes" ? " desc" : "");
         }
 
         protected string GetSelectSql(string condition)
         {
-            return "select * from " + entity.GetTableName() + GetWhere(condition) + (string.IsNullOrEmpty(Order) ? "" : " order by " + GetOrderBy(""));
+            return "select * from " + DbSql.QuoteName(entity.GetTableName()) + GetWhere(condition) + (string.IsNullOrEmpty(Order) ? "" : " order by " + GetOrderBy(""));
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace JALDERO.Bussiness
         {
             var key = entity.GetTableKeyField();
             var start = (PageIndex - 1) * PageSize + 1;
-            return string.Format("select * from (select row_number() over (order by {0}) as rownum, * from {1}{2}) t where rownum between {3} and {4} order by rownum", GetOrderBy(key == "" ? "(select 0)" : key), entity.GetTableName(), GetWhere(condition), start, start + PageSize - 1);
+            return string.Format("select * from (select row_number() over (order by {0}) as rownum, * from {1}{2}) t where rownum between {3} and {4} order by rownum", GetOrderBy(key == "" ? "(select 0)" : key), DbSql.QuoteName(entity.GetTableName()), GetWhere(condition), start, start + PageSize - 1);
         }
 
         protected DataTable GetSplitPageTable(string condition)
@@ -156,6 +156,14 @@ namespace JALDERO.Bussiness
         public DataTable GetDataBySqlComm(string sql)
         {
             return Db.GetDataTable(sql);
+        }
+
+        /// <summary>
+        /// 查询，参数依次绑定为 @p0,@p1...
+        /// </summary>
+        public DataTable GetDataBySqlComm(string sql, object[] parameters)
+        {
+            return Db.GetDataTable(sql, parameters);
         }
 
         #endregion

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using JALDERO.DAL;
 using JALDERO.DBModule;
 
 namespace JALDERO.Bussiness
@@ -22,7 +23,7 @@ namespace JALDERO.Bussiness
 
         public int GetRowCount(string condition)
         {
-            return Convert.ToInt32(GetDataBySqlComm("select count(*) from " + entity.GetTableName() + GetWhere(condition)).Rows[0][0]);
+            return Convert.ToInt32(GetDataBySqlComm("select count(*) from " + DbSql.QuoteName(entity.GetTableName()) + GetWhere(condition)).Rows[0][0]);
         }
 
         public DataTable GetDataTableByCondition(string condition)

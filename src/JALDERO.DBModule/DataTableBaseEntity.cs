@@ -65,7 +65,7 @@ namespace JALDERO.DBModule
         /// </summary>
         public void CreateDT()
         {
-            var dt = Db.GetDataTable(string.Format("select * from {0} where 1=0", TableName));
+            var dt = Db.GetDataTable(string.Format("select * from {0} where 1=0", DbSql.QuoteName(TableName)));
             DRow = dt.NewRow();
             dt.Rows.Add(DRow);
         }

@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 using System.Data;
 using JALDERO.Common;
 using JALDERO.Bussiness;
+using JALDERO.DAL;
 using JALDERO.DBModule;
 using JALDERO.Bussiness.Sys;
 using System.Web.Script.Serialization;
@@ -103,20 +106,18 @@ namespace JALDERO.Web.BackEnd
             {
                 var sql = list[0].select_sql;
                 sql = sql.Replace("@UserID", UserId.ToString()).Replace("@UserName", UserName);
-                foreach (string key in Request.Form.Keys)
-                {
-                    sql = sql.Replace("@" + key, Request.Form[key]);
-                }
+                var parameters = new List<object>();
+                sql = BindSqlValues(sql, Request.Form, parameters);
                 sql = sql.Replace("@beginDate", "1900-01-01");
                 sql = sql.Replace("@endDate", "2050-12-31");
 
-                getSqlData(sql);
+                getSqlData(sql, parameters.ToArray());
             }
 		}
 
-		private void getSqlData(string sql)
+		private void getSqlData(string sql, params object[] parameters)
 		{
-			if (sql.Contains("insert") || sql.Contains("delete") || sql.Contains("drop"))
+			if (Regex.IsMatch(sql, @"\b(insert|update|delete|merge|truncate|drop|alter|create|exec|execute|grant|revoke|deny|into|backup|restore|dbcc|kill|shutdown|reconfigure|bulk|openrowset|opendatasource|openquery)\b", RegexOptions.IgnoreCase))
 			{
 				Response.Write("{rows:0,data:[]}");
 				Response.End();
@@ -127,9 +128,12 @@ namespace JALDERO.Web.BackEnd
 
 				//获取数据权限
 				_dr = GetUserFunctionDataRightCondition();
+				if (_dr != "")
+				{
+					sql = "select * from (" + sql + ") t where " + _dr;
+				}
 
-
-				DataTable _dt = _bll.GetDataBySqlComm(sql);
+				DataTable _dt = _bll.GetDataBySqlComm(sql, parameters);
 
                 Response.Write(Globals.DataTableToJSON(_dt));
                 Response.End();
@@ -300,11 +304,11 @@ namespace JALDERO.Web.BackEnd
 						if (fv == "")
 						{
 
-							fv = f + string.Format(" like '%{0}%'", Request["key"].ToString().TrimStart().TrimEnd().Replace("'", "''"));
+							fv = DbSql.QuoteName(f) + string.Format(" like '%{0}%'", Request["key"].ToString().TrimStart().TrimEnd().Replace("'", "''"));
 						}
 						else
 						{
-							fv = fv + " or " + f + string.Format(" like '%{0}%'", Request["key"].ToString().TrimStart().TrimEnd().Replace("'", "''"));
+							fv = fv + " or " + DbSql.QuoteName(f) + string.Format(" like '%{0}%'", Request["key"].ToString().TrimStart().TrimEnd().Replace("'", "''"));
 						}
 					}
 					fv = "(" + fv + ")";
@@ -316,9 +320,13 @@ namespace JALDERO.Web.BackEnd
 
 
 
-			condition = condition == "" ? GetUserFunctionDataRightCondition() : condition + (GetUserFunctionDataRightCondition() == "" ? "" : " and " + GetUserFunctionDataRightCondition());
+			condition = condition == "" ? GetUserFunctionDataRightCondition() : "(" + condition + ")" + (GetUserFunctionDataRightCondition() == "" ? "" : " and " + GetUserFunctionDataRightCondition());
 			customCondition = customCondition.Replace("@UserID", UserId.ToString()).Replace("@UserName", UserName);
 			condition = condition.Replace("@UserID", UserId.ToString()).Replace("@UserName", UserName);
+			if (!string.IsNullOrEmpty(customCondition))
+			{
+				condition = condition == "" ? customCondition : "(" + condition + ") and (" + customCondition + ")";
+			}
 
 
 
@@ -399,13 +407,13 @@ namespace JALDERO.Web.BackEnd
 			switch (action)
 			{
 				case "1":
-					data = Globals.DataTableToJSON(dt).Replace("\n", " ").Replace("\r", " ").Replace("null", "").Replace("[BR]", " ")
+					data = Globals.DataTableToJSON(dt).Replace("\n", " ").Replace("\r", " ").Replace("\":null", "\":\"\"").Replace("[BR]", " ")
 						.Replace("@@@@", " ").Replace("@@", " ");
-					System.Web.HttpContext.Current.Response.Write(data.Replace("null", "").Replace("[A]", "&"));
+					System.Web.HttpContext.Current.Response.Write(data.Replace("\":null", "\":\"\"").Replace("[A]", "&"));
 					break;
 				case "2":
 					dataflagName = "{\"total\":\"" + (totalCount).ToString() + "\",\"" + getDataFlag(datagrid_type) + "\":";
-					data = Globals.DataTableToJSON(dt).Replace("\n", " ").Replace("\r", " ").Replace("null", "").Replace("[BR]", " ")
+					data = Globals.DataTableToJSON(dt).Replace("\n", " ").Replace("\r", " ").Replace("\":null", "\":\"\"").Replace("[BR]", " ")
 						.Replace("@@@@", " ").Replace("@@", " ");
 
 					dataflagName = dataflagName + (string.IsNullOrEmpty(data) ? "[]" : data) + "}";
@@ -435,7 +443,7 @@ namespace JALDERO.Web.BackEnd
 				default:
 
 					dataflagName = "{\"" + getDataFlag(datagrid_type) + "\":";
-					data = Globals.DataTableToJSON(dt).Replace("\n", " ").Replace("\r", " ").Replace("null", "").Replace("[BR]", " ")
+					data = Globals.DataTableToJSON(dt).Replace("\n", " ").Replace("\r", " ").Replace("\":null", "\":\"\"").Replace("[BR]", " ")
 						.Replace("@@@@", " ").Replace("@@", " ");
 
 
@@ -491,19 +499,19 @@ namespace JALDERO.Web.BackEnd
 					if (_sfields.ToString() == "")
 					{
 
-						_sfields.Append("max(" + f + ") as max_" + f);
+						_sfields.Append("max(" + DbSql.QuoteName(f) + ") as " + DbSql.QuoteName("max_" + f));
 					}
 					else
 					{
-						_sfields.Append(",max(" + f + ") as max_" + f);
+						_sfields.Append(",max(" + DbSql.QuoteName(f) + ") as " + DbSql.QuoteName("max_" + f));
 
 					}
 
-					_sfields.Append(",min(" + f + ") as min_" + f);
-					_sfields.Append(",avg(" + f + ") as avg_" + f);
-					_sfields.Append(",sum(" + f + ") as sum_" + f);
+					_sfields.Append(",min(" + DbSql.QuoteName(f) + ") as " + DbSql.QuoteName("min_" + f));
+					_sfields.Append(",avg(" + DbSql.QuoteName(f) + ") as " + DbSql.QuoteName("avg_" + f));
+					_sfields.Append(",sum(" + DbSql.QuoteName(f) + ") as " + DbSql.QuoteName("sum_" + f));
 				}
-				string _sql = "select " + _sfields.ToString() + " from " + table + " where (1=1) " + (string.IsNullOrEmpty(condition) ? "" : " and " + condition);
+				string _sql = "select " + _sfields.ToString() + " from " + DbSql.QuoteName(table) + " where (1=1) " + (string.IsNullOrEmpty(condition) ? "" : " and " + condition);
 
 				var _dt = _bll.GetDataBySqlComm(_sql);
 
@@ -914,22 +922,37 @@ namespace JALDERO.Web.BackEnd
 			{
 				var sql = list.Rows[0].ItemArray[0].ToString();
 				sql = sql.Replace("@UserID", UserId.ToString()).Replace("@UserName", UserName);
-				foreach (string key in Request.Form.Keys)
-				{
-					sql = sql.Replace("@" + key, Request.Form[key]);
-				}
-				foreach (string key in Request.QueryString.Keys)
-				{
-					sql = sql.Replace("@" + key, Request.QueryString[key]);
-				}
+				var parameters = new List<object>();
+				sql = BindSqlValues(sql, Request.Form, parameters);
+				sql = BindSqlValues(sql, Request.QueryString, parameters);
 				sql = sql.Replace("@beginDate", "1900-01-01");
 				sql = sql.Replace("@endDate", "2050-12-31");
 
-				var dt = _bll.GetDataBySqlComm(sql);
+				var dt = _bll.GetDataBySqlComm(sql, parameters.ToArray());
 
 				Response.Write(Globals.DataTableToJSON(dt));
 				Response.End();
 			}
+		}
+
+		/// <summary>
+		/// 把SQL中的@名称换成values中的值：字符串常量内的转义后写入，其余的作为参数@p0,@p1...加入parameters
+		/// </summary>
+		private static string BindSqlValues(string sql, NameValueCollection values, List<object> parameters)
+		{
+			return Regex.Replace(sql, @"'(?:[^']|'')*'|(?<!@)@(\w+)", m =>
+			{
+				if (!m.Groups[1].Success)
+				{
+					return Regex.Replace(m.Value, @"(?<!@)@(\w+)", p => values[p.Groups[1].Value] == null ? p.Value : values[p.Groups[1].Value].Replace("'", "''"));
+				}
+				if (values[m.Groups[1].Value] == null)
+				{
+					return m.Value;
+				}
+				parameters.Add(values[m.Groups[1].Value]);
+				return "@p" + (parameters.Count - 1);
+			});
 		}
 
 	}

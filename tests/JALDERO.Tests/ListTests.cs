@@ -37,6 +37,8 @@ namespace JALDERO.Tests
             Assert.Equal("C1,C2,C3", Codes(list));
             SiteFixture.Exec(_client, "insert into t_set_datagrid (id, entity, name, caption) values (newid(), '" + table + "', 'code', 'Code')");
             Assert.Equal(1, List("entity=t_set_datagrid&condition=entity='" + table + "'")["total"]);
+            SiteFixture.Exec(_client, "insert into " + table + " (id, code, qty) values (newid(), 'annulled', 4)");
+            Assert.Equal("C3,annulled", Codes(List("entity=" + table + "&order=qty&desc=No&customCondition=qty>2")));
         }
 
         [Fact]
@@ -58,6 +60,11 @@ namespace JALDERO.Tests
             Assert.Equal("C1,C2,C3", Codes(List("entity=" + table + "&order=code", "sortField", "qty", "sortOrder", "asc")));
             Assert.Equal("C3,C2,C1", Codes(List("entity=" + table, "sortField", "qty", "sortOrder", "desc")));
             Assert.Equal("C2", Codes(List("entity=" + table + "&field=code,qty", "key", " C2 ")));
+            SiteFixture.Exec(_client, "create table " + table + "_o (id uniqueidentifier not null primary key, code nvarchar(20) null, [order] int null)");
+            SiteFixture.Exec(_client, "insert into " + table + "_o (id, code, [order]) values (newid(), 'A1', 2), (newid(), 'A2', 1), (newid(), 'B', 3)");
+            var list = List("entity=" + table + "_o&order=order&desc=No&field=code,order&key=A&totalfields=order");
+            Assert.Equal("A2,A1", Codes(list));
+            Assert.Equal(2, ((Dictionary<string, object>)((ArrayList)list["totaldata"])[0])["max_order"]);
         }
 
         [Fact]
@@ -92,6 +99,9 @@ namespace JALDERO.Tests
             SiteFixture.Exec(_client, "insert into t_sys_data_right (id, user_id, function_id, entity, condition) values (newid(), '6f9619ff-8b86-d011-b42d-00c04fc964ff', null, '" + table + "', 'qty > 2')");
             Assert.Equal("C3,C4", Codes(List("entity=" + table + "&order=qty&desc=No")));
             Assert.Equal("C4", Codes(List("entity=" + table + "&condition=qty>3")));
+            Assert.Equal("C4", Codes(List("entity=" + table + "&condition=" + System.Uri.EscapeDataString("qty=1 or qty=4"))));
+            SiteFixture.Exec(_client, "insert into t_sys_datagrid_sql (id, entity, code, select_sql) values (newid(), '" + table + "', 'all', 'select code, qty from " + table + " order by qty')");
+            Assert.Equal("C3,C4", string.Join(",", SiteFixture.Rows(SiteFixture.Post(_client, "DataTableJSONList.aspx?action=sql&entity=" + table + "&code=all")).Select(p => p["code"])));
         }
 
         [Fact]
@@ -103,7 +113,9 @@ namespace JALDERO.Tests
             Assert.Equal("C2,C3", string.Join(",", rows.Select(p => p["code"])));
             Assert.Equal("admin", rows[0]["who"]);
             Assert.Equal(3, SiteFixture.Query(_client, "select count(*) as n from " + table)[0]["n"]);
-            foreach (var sql in new[] { "delete from " + table, "drop table " + table, "insert into " + table + " (id, code) values (newid(), 'x')" })
+            SiteFixture.Exec(_client, "insert into t_sys_datagrid_sql (id, entity, code, select_sql) values (newid(), '" + table + "', 'other', 'select code from " + table + " where code <> ''@name'' and qty < @maxqty')");
+            Assert.Equal("C1", SiteFixture.Rows(SiteFixture.Post(_client, "DataTableJSONList.aspx?action=sql&entity=" + table + "&code=other", "name", "O'Neil", "maxqty", "2")).Single()["code"]);
+            foreach (var sql in new[] { "delete from " + table, "DELETE FROM " + table, "update " + table + " set qty = 0", "drop table " + table, "insert into " + table + " (id, code) values (newid(), 'x')" })
             {
                 Assert.Equal("{rows:0,data:[]}", SiteFixture.Post(_client, "DataTableJSONList.aspx?action=sql&entity=x&code=x", "sql", sql));
             }
@@ -135,6 +147,8 @@ namespace JALDERO.Tests
             SiteFixture.Exec(_client, "insert into t_sys_chart_report_setting (id, code, data_source) values (newid(), '" + table + "', 'select code from " + table + " where qty > @min order by qty')");
             Assert.Equal("[{\"code\":\"C3\"}]", SiteFixture.Get(_client, "DataTableJSONList.aspx?action=getChartData&min=2&chartcode=" + table));
             Assert.Equal("{rows:0,data:[]}", SiteFixture.Get(_client, "DataTableJSONList.aspx?action=getChartData&chartcode=none"));
+            SiteFixture.Exec(_client, "insert into t_sys_chart_report_setting (id, code, data_source) values (newid(), '" + table + "_n', 'select code from " + table + " where code <> ''@name'' and qty < @max')");
+            Assert.Equal("[{\"code\":\"C1\"}]", SiteFixture.Get(_client, "DataTableJSONList.aspx?action=getChartData&max=2&name=O%27Neil&chartcode=" + table + "_n"));
         }
 
         [Fact]
@@ -142,9 +156,9 @@ namespace JALDERO.Tests
         {
             var function = System.Guid.NewGuid();
             var url = "JSONList.aspx?entity=t_sys_function&condition=" + System.Uri.EscapeDataString("name like '" + function + "%'");
-            SiteFixture.Exec(_client, "insert into t_sys_function (function_id, name) values (newid(), '" + function + "a')");
+            SiteFixture.Exec(_client, "insert into t_sys_function (function_id, name) values (newid(), '" + function + "annulled')");
             Assert.Equal("[{\"total\":1}]", SiteFixture.Get(_client, url + "&onlyTotal=true"));
-            Assert.Equal(function + "a", SiteFixture.Rows(SiteFixture.Get(_client, url + "&type=1"))[0]["name"]);
+            Assert.Equal(function + "annulled", SiteFixture.Rows(SiteFixture.Get(_client, url + "&type=1"))[0]["name"]);
             SiteFixture.Get(_client, url + "&setcache=true&pagesize=10");
             SiteFixture.Exec(_client, "insert into t_sys_function (function_id, name) values (newid(), '" + function + "b')");
             Assert.Equal(1, SiteFixture.Object(SiteFixture.Get(_client, url + "&pageindex=1&pagesize=10"))["total"]);

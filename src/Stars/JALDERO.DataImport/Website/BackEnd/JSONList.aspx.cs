@@ -134,8 +134,8 @@ namespace JALDERO.Web.BackEnd
                             {
                                 strBuilder = list.ToJSON();
                             }
-                            strBuilder = strBuilder.Replace("\\", "\\").Replace("\n", " ").Replace("\r", " ").Replace("null", "").Replace("[BR]", " ").Replace("@@@@", " ").Replace("[@@]", "\\");
-                            HttpContext.Current.Response.Write("[" + strBuilder.Replace("null", "").Replace("[A]", "&") + "]");
+                            strBuilder = strBuilder.Replace("\\", "\\").Replace("\n", " ").Replace("\r", " ").Replace("\":null", "\":\"\"").Replace("[BR]", " ").Replace("@@@@", " ").Replace("[@@]", "\\");
+                            HttpContext.Current.Response.Write("[" + strBuilder.Replace("\":null", "\":\"\"").Replace("[A]", "&") + "]");
                         }
                         else
                         {
@@ -145,7 +145,7 @@ namespace JALDERO.Web.BackEnd
                                 strBuilder = Globals.DataTableToJSON(dtbbbb);
 
                                 string strB = "{\"total\":" + totalrecord + ",\"data\":[";
-                                strBuilder = strBuilder.Replace("\n", " ").Replace("\\", "\\").Replace("\r", " ").Replace("null", "").Replace("[BR]", " ").Replace("@@@@", " ").Replace("[@@]", "\\");
+                                strBuilder = strBuilder.Replace("\n", " ").Replace("\\", "\\").Replace("\r", " ").Replace("\":null", "\":\"\"").Replace("[BR]", " ").Replace("@@@@", " ").Replace("[@@]", "\\");
                                 strB = strB + strBuilder + "]}";
                                 HttpContext.Current.Response.Write(strB);
                             }
@@ -163,7 +163,7 @@ namespace JALDERO.Web.BackEnd
         public string GetListJson(IList<BaseEntity> list, int totalrecord)
         {
             string strB = "{\"total\":" + (totalrecord == 0 ? list.Count : totalrecord) + ",\"rows\":[";
-            string strBuilder = list.ToJSON().Replace("\n", " ").Replace("\\", "\\").Replace("\r", " ").Replace("null", "").Replace("[BR]", " ").Replace("@@@@", " ").Replace("[@@]", "\\");
+            string strBuilder = list.ToJSON().Replace("\n", " ").Replace("\\", "\\").Replace("\r", " ").Replace("\":null", "\":\"\"").Replace("[BR]", " ").Replace("@@@@", " ").Replace("[@@]", "\\");
             strB = strB + strBuilder + "]}";
             return strB;
         }
