@@ -100,7 +100,8 @@ namespace JALDERO.Web.BackEnd
             {
                 object tableKeyValue = EntityExtend.GetKeyFieldValue(entity);
                 Guid? tableGuid = tableKeyValue as Guid?;
-                if (tableGuid == null || tableGuid == Guid.Empty)
+                string[] tableKey = entity.GetKey();
+                if ((tableGuid == null || tableGuid == Guid.Empty) && tableKey != null && tableKey[1] == "uniqueidentifier")
                 {
                     Globals.SetPropertyValue(entity, entity.GetTableKeyField(), Guid.NewGuid());
                 }

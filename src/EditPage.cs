@@ -142,8 +142,8 @@ namespace JALDERO.Web.BackEnd
         /// <returns></returns>
         public string GetPageUrl1(string AspxfileName)
         {
-            string ret = Request.ApplicationPath;
-            ret += Request.RawUrl;
+            string ret = Request.ApplicationPath.TrimEnd('/');
+            ret += "/" + AspxfileName;
 
             return ret;
         }
@@ -192,7 +192,7 @@ namespace JALDERO.Web.BackEnd
         /// <returns></returns>
         public string GetContrlValueByName(string  Name)
         {
-            string RetValue =Request.Form[Name].Trim(); 
+            string RetValue =(Request.Form[Name] ?? "").Trim(); 
             return RetValue;            
         }
         #endregion

@@ -60,6 +60,9 @@ namespace JALDERO.Tests
             Assert.Contains("var action = \"update\";", page);
             Assert.Contains("var instance={\"id\":\"" + id + "\",\"code\":\"M1\",\"qty\":3};", page);
             Assert.Contains("var _" + detail + "List=[{\"id\":\"" + Guid.Empty + "\",\"master_id\":\"" + id + "\",\"name\":\"d1\"}];", page);
+            Exec("create table {0}_i (id int not null primary key, code nvarchar(20) null)", master);
+            Exec("insert into {0}_i (id, code) values (5, 'five')", master);
+            Assert.Contains("var instance={\"id\":5,\"code\":\"five\"};", SiteFixture.Get(_client, "DefineEditForm.aspx?entity=" + master + "_i&id=5"));
         }
 
         [Fact]
@@ -126,10 +129,11 @@ namespace JALDERO.Tests
         {
             var function = Guid.NewGuid();
             var table = Grid(function, new Guid("6f9619ff-8b86-d011-b42d-00c04fc964ff"));
+            Exec("update t_set_datagrid set data_formatter = 'fmtCode' where entity = '{0}' and name = 'code'", table);
             var page = SiteFixture.Get(_client, "DataGrid.aspx?allowedit=true&entity=" + table + "&functionid=" + function);
             Assert.Contains("<h1 id=\"pageTitle\">订单</h1>", page);
             Assert.Contains("<div id=\"toolbar\"><a class=\"mini-button\"  iconcls=\"icon-del\" plain=\"true\"  onclick=\"del()\" id=\"del\" place=\"top\">删除</a><a class=\"mini-button\"  iconcls=\"icon-add\" plain=\"true\"  onclick=\"add\" id=\"add\" place=\"top\">新增</a><a id=\"extra\"></a></div>", page);
-            Assert.Contains("<div property=\"columns\"><div field=\"code\"  name=\"code\"  width=\"80\" headerAlign=\"center\" allowSort=\"true\">编码<input property=\"editor\" class=\"mini-textbox\" style=\"width:100%;\"  data=\"code_data\"", page);
+            Assert.Contains("<div property=\"columns\"><div field=\"code\"  name=\"code\"  width=\"80\" headerAlign=\"center\" allowSort=\"true\" renderer=\"fmtCode\">编码<input property=\"editor\" class=\"mini-textbox\" style=\"width:100%;\"  data=\"code_data\" /></div>", page);
             Assert.Contains("<div header=\"明细\"><div property=\"columns\"><div field=\"qty\" name=\"qty\" width=\"60\"", page);
             Assert.Contains("数量<input property=\"editor\"", page);
             Assert.Contains("<div field=\"id\" name=\"id\" width=\"60\"", page);
@@ -166,7 +170,7 @@ namespace JALDERO.Tests
             var table = Grid(function, new Guid("6f9619ff-8b86-d011-b42d-00c04fc964ff"));
             var page = SiteFixture.Get(_client, "EasyUIDataGrid.aspx?entity=" + table + "&functionid=" + function);
             Assert.Contains("<a  class=\"easyui-linkbutton\" data-options=\"iconCls:'icon-add',plain:true\" onclick=\"add()\" id=\"add\">新增</a>", page);
-            Assert.Contains("<thead><tr><th field=\"code\" width=\"160\"  headerAlign=\"center\" allowSort=\"true\"  renderer=\"\">编码</th>", page);
+            Assert.Contains("<thead><tr><th field=\"code\" width=\"160\"  headerAlign=\"center\" allowSort=\"true\"  renderer=\"\">编码</th>\n<th field=\"qty\" width=\"120\" headerAlign=\"center\" allowSort=\"true\"  renderer=\"\" >数量</th>\n<th field=\"id\"", page.Replace("\r", ""));
             Assert.Contains("<h1 id=\"pageTitle\">订单</h1>", page);
         }
     }

@@ -440,7 +440,8 @@ namespace JALDERO.Web.BackEnd
                 r++;
                 if (_header != item.header)
                 {
-                    if (string.IsNullOrEmpty(item.header))
+                    _header = item.header;
+                    if (!string.IsNullOrEmpty(_header))
                     {
 
                         var subarray = array.Where(p => p.header == _header);
@@ -466,9 +467,8 @@ namespace JALDERO.Web.BackEnd
                             }
 
                         }
-                        _filelds.Append("</div></div>");
+                        _filelds.Append("</div></div>\n");
                     }
-                    _header = item.header;
                 }
               if( _header == item.header & !string.IsNullOrEmpty(_header))
                 {
@@ -650,7 +650,7 @@ namespace JALDERO.Web.BackEnd
               }
           }
             _css.Remove(_css.Length-1,1);
-            return _css.ToString();
+            return _css.ToString().Replace("$","{").Replace("@","}");
         }
         #endregion
       /// <summary>

@@ -148,7 +148,7 @@ namespace JALDERO.Web.BackEnd
                 }
                 if (string.IsNullOrEmpty(info.column_type))
                 {
-                    const string template2 = @"<div field=""{0}""  name=""{0}""  width=""{1}"" headerAlign=""center"" allowSort=""true"">{2}<input property=""editor"" class=""mini-{4}"" style=""width:100%;"" {3}   renderer=""{5}""/></div>
+                    const string template2 = @"<div field=""{0}""  name=""{0}""  width=""{1}"" headerAlign=""center"" allowSort=""true"" renderer=""{5}"">{2}<input property=""editor"" class=""mini-{4}"" style=""width:100%;"" {3} /></div>
 ";
                     const string template2EUI = @"<div field=""{0}""  name=""{0}"" width=""{1}""  headerAlign=""center"" allowSort=""true""  renderer=""{3}"">{2}</div>
 ";
@@ -166,7 +166,7 @@ namespace JALDERO.Web.BackEnd
                 else
                 {
                     const string template3 =
-                        @"<div field=""{0}""  name=""{0}"" width=""{1}"" headerAlign=""center"" allowSort=""true"" type=""{3}"">{2} <input property=""editor"" class=""mini-{4}"" style=""width:100%;"" data=""{0}_data""  renderer=""{5}""/></div>
+                        @"<div field=""{0}""  name=""{0}"" width=""{1}"" headerAlign=""center"" allowSort=""true"" type=""{3}"" renderer=""{5}"">{2} <input property=""editor"" class=""mini-{4}"" style=""width:100%;"" data=""{0}_data"" /></div>
 ";
 
                     sb.Append(string.Format(template3, info.name, info.width, info.caption, info.column_type, info.column_type.Replace("column", ""), info.data_formatter));

@@ -60,7 +60,7 @@ namespace JALDERO.Web.BackEnd
                 }
 
                 const string btnEventTemplate = @"<a  class=""easyui-linkbutton"" data-options=""iconCls:'{0}',plain:true"" onclick=""{1}"" id=""{3}"">{2}</a>";
-                var btnItem = string.Format(btnEventTemplate, iconcss[i], actions[i], captions[i], names[i], places[i]);
+                var btnItem = string.Format(btnEventTemplate, iconcss[i], actions[i].Contains("(") ? actions[i] : actions[i] + "()", captions[i], names[i], places[i]);
                 sb.Append(string.Format(btnEventTemplate, iconcss[i], actions[i].Contains("(") ? actions[i] : actions[i] + "()", captions[i], names[i]));
                 opertionItems.Add(new OpertionItems
                 {
@@ -127,6 +127,8 @@ namespace JALDERO.Web.BackEnd
                                     sbTitle.Append(string.Format(headerTemplate, sinInfo.name, sinInfo.width * 2, sinInfo.caption, sinInfo.column_type, string.IsNullOrEmpty(sinInfo.editor) ? sinInfo.column_type.Replace("column", "") : sinInfo.editor, sinInfo.data_formatter));
                                 }
                             }
+                            sb.Append(sbTitle.ToString());
+                            sbTitle.Clear();
                         }
                     }
                 }
