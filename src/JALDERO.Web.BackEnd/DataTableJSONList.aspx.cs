@@ -940,17 +940,19 @@ namespace JALDERO.Web.BackEnd
 		/// </summary>
 		private static string BindSqlValues(string sql, NameValueCollection values, List<object> parameters)
 		{
-			return Regex.Replace(sql, @"'(?:[^']|'')*'|(?<!@)@(\w+)", m =>
+			const string name = @"(?<!@)@(\w+)";
+			return Regex.Replace(sql, @"'(?:[^']|'')*'|" + name, m =>
 			{
 				if (!m.Groups[1].Success)
 				{
-					return Regex.Replace(m.Value, @"(?<!@)@(\w+)", p => values[p.Groups[1].Value] == null ? p.Value : values[p.Groups[1].Value].Replace("'", "''"));
+					return Regex.Replace(m.Value, name, p => values[p.Groups[1].Value] == null ? p.Value : values[p.Groups[1].Value].Replace("'", "''"));
 				}
-				if (values[m.Groups[1].Value] == null)
+				string value = values[m.Groups[1].Value];
+				if (value == null)
 				{
 					return m.Value;
 				}
-				parameters.Add(values[m.Groups[1].Value]);
+				parameters.Add(value);
 				return "@p" + (parameters.Count - 1);
 			});
 		}

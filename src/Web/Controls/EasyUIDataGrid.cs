@@ -61,7 +61,7 @@ namespace JALDERO.Web.BackEnd
 
                 const string btnEventTemplate = @"<a  class=""easyui-linkbutton"" data-options=""iconCls:'{0}',plain:true"" onclick=""{1}"" id=""{3}"">{2}</a>";
                 var btnItem = string.Format(btnEventTemplate, iconcss[i], actions[i].Contains("(") ? actions[i] : actions[i] + "()", captions[i], names[i], places[i]);
-                sb.Append(string.Format(btnEventTemplate, iconcss[i], actions[i].Contains("(") ? actions[i] : actions[i] + "()", captions[i], names[i]));
+                sb.Append(btnItem);
                 opertionItems.Add(new OpertionItems
                 {
                     area = places[i],
