@@ -16,16 +16,12 @@ namespace JALDERO.Web.BackEnd
     {
         protected void Page_Load(object sender, EventArgs e)
         {
-            string str = base.GetStringFromQueryString("action", "");
+            string action = base.GetStringFromQueryString("action", "");
             string entityName = base.GetStringFromQueryString("entity", "");
             string tableName = base.GetStringFromQueryString("table", "");
-            string from = base.GetStringFromQueryString("from", "");
-            string key = "fromid";
-            Guid empty = Guid.Empty;
-            string formID = base.GetStringFromQueryString(key, empty.ToString());
-            string str5 = base.GetStringFromQueryString("flag", "");
+            string flag = base.GetStringFromQueryString("flag", "");
             string json = "";
-            if (str5 == "1")
+            if (flag == "1")
             {
                 json = base.FLContext.Request.Form[0].ToString();
             }
@@ -50,19 +46,19 @@ namespace JALDERO.Web.BackEnd
             {
                 tableName = entityName;
             }
-            if ((tableName == string.Empty) || ("insert,update,delete".IndexOf(str) < 0))
+            if ((tableName == string.Empty) || ("insert,update,delete".IndexOf(action) < 0))
             {
                 string msg = "";
-                switch (str)
+                switch (action)
                 {
                     case "":
-                        this.InsertOrUpdate(entityName, json.Replace("[A]", "&"), str);
+                        this.InsertOrUpdate(entityName, json.Replace("[A]", "&"), action);
                         break;
 
                     case "insert":
                         try
                         {
-                            this.InsertOrUpdate(entityName, json.Replace("[A]", "&"), str);
+                            this.InsertOrUpdate(entityName, json.Replace("[A]", "&"), action);
                         }
                         catch (Exception exception)
                         {
@@ -91,25 +87,25 @@ namespace JALDERO.Web.BackEnd
                         {
                             this.SetTableStruc(json);
                         }
-                        catch (Exception exception2)
+                        catch (Exception exception)
                         {
-                            msg = exception2.Message;
+                            msg = exception.Message;
                         }
                         HttpContext.Current.Response.Write(msg);
                         break;
 
                     case "createFile":
                     {
-                        string str10 = base.Request["path"];
-                        string str11 = base.Request["file"];
-                        FileHelper.GenerateFile(FileHelper.GetPathInFolder(base.MapPath("~/"), str10 + str11), base.Request["content"], "");
+                        string path = base.Request["path"];
+                        string file = base.Request["file"];
+                        FileHelper.GenerateFile(FileHelper.GetPathInFolder(base.MapPath("~/"), path + file), base.Request["content"], "");
                         break;
                     }
                     case "deleteFile":
                     {
-                        string str12 = base.GetStringFromQueryString("path", "");
-                        string str13 = base.GetStringFromQueryString("file", "");
-                        this.DeleteFile(str12, str13);
+                        string path = base.GetStringFromQueryString("path", "");
+                        string file = base.GetStringFromQueryString("file", "");
+                        this.DeleteFile(path, file);
                         break;
                     }
                     case "batch":
@@ -122,19 +118,19 @@ namespace JALDERO.Web.BackEnd
 
                     case "singleupdate":
                     {
-                        string str14 = base.GetStringFromQueryString("field", "");
-                        string str15 = base.GetStringFromQueryString("value", "");
-                        this.UpdateSingleFieldAction(tableName, str14, json.Replace("[A]", "&"), str15);
+                        string field = base.GetStringFromQueryString("field", "");
+                        string value = base.GetStringFromQueryString("value", "");
+                        this.UpdateSingleFieldAction(tableName, field, json.Replace("[A]", "&"), value);
                         break;
                     }
                     default:
-                        this.InsertOrUpdate(entityName, json.Replace("[A]", "&"), str);
+                        this.InsertOrUpdate(entityName, json.Replace("[A]", "&"), action);
                         break;
                 }
             }
             else
             {
-                switch (str)
+                switch (action)
                 {
                     case "insert":
                         this.Insert(tableName, json.Replace("[A]", "&"));
@@ -199,7 +195,7 @@ namespace JALDERO.Web.BackEnd
             if (action == "")
             {
                 Guid? keyValue = EntityExtend.GetKeyFieldValue(entity);
-                if (keyValue.HasValue && (keyValue.GetValueOrDefault() == default(Guid)))
+                if (keyValue == Guid.Empty)
                 {
                     action = "insert";
                 }
@@ -223,7 +219,7 @@ namespace JALDERO.Web.BackEnd
             }
             msg = "";
             Guid? addUser = Globals.GetPropertyValue(entity, "add_user") as Guid?;
-            if (!addUser.HasValue || (addUser.GetValueOrDefault() == Guid.Empty))
+            if (addUser == null || addUser == Guid.Empty)
             {
                 Globals.SetPropertyValue(entity, "add_user", this.UserId);
                 Globals.SetPropertyValue(entity, "add_time", DateTime.Now);
@@ -288,14 +284,9 @@ namespace JALDERO.Web.BackEnd
                 }
                 else
                 {
-                    string[] array = strJson.Split(new char[] { ',' });
-                    string[] strArray2 = array;
-                    int index = 0;
-                    while (index < strArray2.Length)
+                    foreach (string id in strJson.Split(','))
                     {
-                        string str2 = strArray2[index];
-                        this._bll.delete(key + "='" + EscapeSqlValue(str2) + "'");
-                        index++;
+                        this._bll.delete(key + "='" + EscapeSqlValue(id) + "'");
                     }
                     HttpContext.Current.Response.Write("1");
                 }
@@ -323,16 +314,11 @@ namespace JALDERO.Web.BackEnd
                 entity.TableKeyField = key[0];
                 entity.KeyFieldDataType = key[1];
             }
-            string[] strArray2 = json.Split(new char[] { ',' });
             try
             {
-                string[] strArray3 = strArray2;
-                int index = 0;
-                while (index < strArray3.Length)
+                foreach (string id in json.Split(','))
                 {
-                    string key2 = strArray3[index];
-                    entity.Delete(key2);
-                    index++;
+                    entity.Delete(id);
                 }
                 this.FLContext.Response.Write("1");
             }
@@ -348,32 +334,31 @@ namespace JALDERO.Web.BackEnd
 
         private void BatchMutiTableDataSave(string strJSON, string tables, string sqlstr = "")
         {
-            string[] separator = new string[] { "[@@@]" };
-            string[] strArray = strJSON.Split(separator, StringSplitOptions.None);
-            string[] strArray2 = tables.Split(new char[] { ':' });
+            string[] jsons = strJSON.Split(new string[] { "[@@@]" }, StringSplitOptions.None);
+            string[] tableNames = tables.Split(':');
             StringBuilder builder = new StringBuilder("");
-            StringBuilder builder2 = new StringBuilder("");
-            for (int i = 0; i < strArray2.Length; i++)
+            StringBuilder messages = new StringBuilder("");
+            for (int i = 0; i < tableNames.Length; i++)
             {
-                string str;
-                string str2 = strArray2[i];
-                string str3 = strArray[i];
-                string str4 = "";
-                if (str3.StartsWith("["))
+                string msg;
+                string table = tableNames[i];
+                string json = jsons[i];
+                string command = "";
+                if (json.StartsWith("["))
                 {
-                    str4 = this.GetMulitRowsDataCommand(str2, str3, out str);
+                    command = this.GetMulitRowsDataCommand(table, json, out msg);
                 }
                 else
                 {
-                    str4 = this.GetSingleRowDataCommand(str2, str3, out str);
+                    command = this.GetSingleRowDataCommand(table, json, out msg);
                 }
-                if (str != "")
+                if (msg != "")
                 {
-                    builder2.AppendLine(str);
+                    messages.AppendLine(msg);
                 }
-                builder.AppendLine(str4);
+                builder.AppendLine(command);
             }
-            if (builder2.ToString() == "")
+            if (messages.ToString() == "")
             {
                 builder.AppendLine(this.getMulitRowsDeleteCommand());
                 this._bll.RunSqlCommand(builder.ToString());
@@ -381,21 +366,17 @@ namespace JALDERO.Web.BackEnd
             }
             else
             {
-                this.Response.Write(builder2.ToString());
+                this.Response.Write(messages.ToString());
             }
         }
 
         public void Insert(string table, string json)
         {
-            string str2;
-            string[] strArray2;
-            string[] strArray;
+            string msg;
             DataTableBaseEntity entity = new DataTableBaseEntity {
                 TableName = table
             };
-            string key = "formid";
-            Guid empty = Guid.Empty;
-            string detailTable = this.GetDetailTable(base.GetStringFromQueryString(key, empty.ToString()), table);
+            string detailTable = this.GetDetailTable(base.GetStringFromQueryString("formid", Guid.Empty.ToString()), table);
             string[] keys = entity.GetKey();
             if (keys != null)
             {
@@ -404,10 +385,8 @@ namespace JALDERO.Web.BackEnd
             }
             entity.SetConn();
             entity.CreateDT();
-            string str1 = "[@@@]";
-            string[] separator = new string[] { str1 };
-            strArray = json.Split(separator, StringSplitOptions.None);
-            entity.EntityJson = strArray[0];
+            string[] parts = json.Split(new string[] { "[@@@]" }, StringSplitOptions.None);
+            entity.EntityJson = parts[0];
             entity.FieldValue = Globals.ConvertToDictionary(entity.EntityJson);
             if (((Dictionary<string, object>) entity.FieldValue).ContainsKey("add_user"))
             {
@@ -428,77 +407,75 @@ namespace JALDERO.Web.BackEnd
                 ((Dictionary<string, object>) entity.FieldValue).Remove("RecID");
             }
             entity.SetValue((Dictionary<string, object>) entity.FieldValue);
-            if (!string.IsNullOrEmpty(str2 = entity.CheckData()))
+            if (!string.IsNullOrEmpty(msg = entity.CheckData()))
             {
-                this.Response.Write(str2);
+                this.Response.Write(msg);
             }
             else
             {
                 StringBuilder builder = new StringBuilder("").AppendLine();
-                BaseBussnies relation = new BaseBussnies(entity);
-                if (!string.IsNullOrEmpty(str2 = relation.CheckData(entity, this)))
+                BaseBussnies bll = new BaseBussnies(entity);
+                if (!string.IsNullOrEmpty(msg = bll.CheckData(entity, this)))
                 {
-                    this.Response.Write(str2);
+                    this.Response.Write(msg);
                 }
                 else
                 {
-                    builder.Append(relation.GetSqlCommand(entity));
-                    if (string.IsNullOrEmpty(detailTable) || (strArray.Length <= 1))
+                    builder.Append(bll.GetSqlCommand(entity));
+                    if (string.IsNullOrEmpty(detailTable) || (parts.Length <= 1))
                     {
-                        relation.RunSqlCommand(builder.ToString());
+                        bll.RunSqlCommand(builder.ToString());
                         this.FLContext.Response.Write("1");
                     }
                     else
                     {
-                        str2 = "";
                         JavaScriptSerializer serializer = new JavaScriptSerializer();
-                        foreach (object obj2 in (object[]) serializer.DeserializeObject(strArray[1]))
+                        foreach (object row in (object[]) serializer.DeserializeObject(parts[1]))
                         {
-                            DataTableBaseEntity entity2 = new DataTableBaseEntity {
+                            DataTableBaseEntity detail = new DataTableBaseEntity {
                                 TableName = detailTable
                             };
-                            strArray2 = entity2.GetKey();
-                            if (strArray2 != null)
+                            string[] detailKeys = detail.GetKey();
+                            if (detailKeys != null)
                             {
-                                entity2.TableKeyField = strArray2[0];
-                                entity2.KeyFieldDataType = strArray2[1];
+                                detail.TableKeyField = detailKeys[0];
+                                detail.KeyFieldDataType = detailKeys[1];
                             }
-                            entity2.CreateDT();
-                            Dictionary<string, object> dictionary = obj2 as Dictionary<string, object>;
-                            entity2.FieldValue = dictionary;
-                            entity2.SetValue(dictionary);
-                            entity2.SetConn();
-                            if (entity2.KeyFieldDataType == "uniqueidentifier")
+                            detail.CreateDT();
+                            Dictionary<string, object> dictionary = row as Dictionary<string, object>;
+                            detail.FieldValue = dictionary;
+                            detail.SetValue(dictionary);
+                            detail.SetConn();
+                            if (detail.KeyFieldDataType == "uniqueidentifier")
                             {
-                                if (entity2[entity2.TableKeyField].ToString() == "")
+                                if (detail[detail.TableKeyField].ToString() == "")
                                 {
-                                    entity2[entity2.TableKeyField] = Guid.NewGuid();
+                                    detail[detail.TableKeyField] = Guid.NewGuid();
                                 }
                             }
-                            if (((Dictionary<string, object>) entity2.FieldValue).ContainsKey("rec_id"))
+                            if (((Dictionary<string, object>) detail.FieldValue).ContainsKey("rec_id"))
                             {
-                                ((Dictionary<string, object>) entity2.FieldValue).Remove("rec_id");
+                                ((Dictionary<string, object>) detail.FieldValue).Remove("rec_id");
                             }
-                            if ((entity.DRow[entity2.TableKeyField] == null) || (entity.DRow[entity.TableKeyField].ToString() != string.Empty))
+                            if ((entity.DRow[detail.TableKeyField] == null) || (entity.DRow[entity.TableKeyField].ToString() != string.Empty))
                             {
-                                entity.DRow[entity2.TableKeyField] = Guid.NewGuid();
+                                entity.DRow[detail.TableKeyField] = Guid.NewGuid();
                             }
-                            relation.entity = entity2;
-                            if (!string.IsNullOrEmpty(str2 = relation.CheckData(entity2, this)))
+                            bll.entity = detail;
+                            if (!string.IsNullOrEmpty(msg = bll.CheckData(detail, this)))
                             {
-                                this.Response.Write(str2);
+                                this.Response.Write(msg);
                                 return;
                             }
-                            builder.Append(relation.GetSqlCommand(entity2));
+                            builder.Append(bll.GetSqlCommand(detail));
                         }
-                        int num = relation.RunSqlCommand(builder.ToString(), out str2);
-                        if (num > -1)
+                        if (bll.RunSqlCommand(builder.ToString(), out msg) > -1)
                         {
                             this.FLContext.Response.Write("1");
                         }
                         else
                         {
-                            this.FLContext.Response.Write(str2);
+                            this.FLContext.Response.Write(msg);
                         }
                     }
                 }
@@ -508,10 +485,9 @@ namespace JALDERO.Web.BackEnd
         private void InitDataListTemplate(string TableName, string EntityName)
         {
             string sql = string.Format("Exec sp_InitDataListTemplate '{0}','{1}'", EscapeSqlValue(TableName), EscapeSqlValue(EntityName));
-            DbSql sql2 = new DbSql();
-            if (sql2.ExecuteSql(sql) > 0)
+            if (new DbSql().ExecuteSql(sql) > 0)
             {
-                BWriteDataLog.Instance.SaveLog(this.UserId, TableName, sql.ToString(), "sp_InitDataListTemplate");
+                BWriteDataLog.Instance.SaveLog(this.UserId, TableName, sql, "sp_InitDataListTemplate");
                 this.FLContext.Response.Write("1");
             }
             else
@@ -524,13 +500,12 @@ namespace JALDERO.Web.BackEnd
         {
             if (strFormID == "")
             {
-                Guid empty = Guid.Empty;
-                strFormID = empty.ToString();
+                strFormID = Guid.Empty.ToString();
             }
-            t_sys_custom_define_form entityByCondition = this._bll.GetEntityByCondition<t_sys_custom_define_form>("id='" + EscapeSqlValue(strFormID) + "' or master_table='" + EscapeSqlValue(strEntity) + "'");
-            if (entityByCondition != null)
+            t_sys_custom_define_form form = this._bll.GetEntityByCondition<t_sys_custom_define_form>("id='" + EscapeSqlValue(strFormID) + "' or master_table='" + EscapeSqlValue(strEntity) + "'");
+            if (form != null)
             {
-                return this.GetDetailTable(entityByCondition.detail_json);
+                return this.GetDetailTable(form.detail_json);
             }
             return "";
         }
@@ -552,10 +527,10 @@ namespace JALDERO.Web.BackEnd
         {
             StringBuilder builder = new StringBuilder("");
             JavaScriptSerializer serializer = new JavaScriptSerializer();
-            object[] objArray = (object[]) serializer.DeserializeObject(json);
-            BaseBussnies relation = new BaseBussnies();
+            object[] rows = (object[]) serializer.DeserializeObject(json);
+            BaseBussnies bll = new BaseBussnies();
             msg = "";
-            foreach (object obj2 in objArray)
+            foreach (object row in rows)
             {
                 DataTableBaseEntity entity = new DataTableBaseEntity {
                     TableName = table
@@ -567,7 +542,7 @@ namespace JALDERO.Web.BackEnd
                     entity.KeyFieldDataType = keys[1];
                 }
                 entity.CreateDT();
-                Dictionary<string, object> dictionary = obj2 as Dictionary<string, object>;
+                Dictionary<string, object> dictionary = row as Dictionary<string, object>;
                 entity.FieldValue = dictionary;
                 entity.SetValue(dictionary);
                 if (entity.KeyFieldDataType == "uniqueidentifier")
@@ -596,9 +571,9 @@ namespace JALDERO.Web.BackEnd
                 {
                     entity["edit_time"] = DateTime.Now;
                 }
-                relation.entity = entity;
-                msg += relation.CheckData(entity, this);
-                builder.Append(relation.GetSqlCommand(entity));
+                bll.entity = entity;
+                msg += bll.CheckData(entity, this);
+                builder.Append(bll.GetSqlCommand(entity));
             }
             return builder.ToString();
         }
@@ -640,9 +615,7 @@ namespace JALDERO.Web.BackEnd
             DataTableBaseEntity entity = new DataTableBaseEntity {
                 TableName = table
             };
-            string key = "formid";
-            Guid empty = Guid.Empty;
-            string detailTable = this.GetDetailTable(base.GetStringFromQueryString(key, empty.ToString()), table);
+            string detailTable = this.GetDetailTable(base.GetStringFromQueryString("formid", Guid.Empty.ToString()), table);
             string[] keys = entity.GetKey();
             if (keys != null)
             {
@@ -651,10 +624,8 @@ namespace JALDERO.Web.BackEnd
             }
             entity.SetConn();
             entity.CreateDT();
-            string str3 = "[@@@]";
-            string[] separator = new string[] { str3 };
-            string[] strArray = json.Split(separator, StringSplitOptions.None);
-            entity.EntityJson = strArray[0];
+            string[] parts = json.Split(new string[] { "[@@@]" }, StringSplitOptions.None);
+            entity.EntityJson = parts[0];
             entity.FieldValue = Globals.ConvertToDictionary(entity.EntityJson);
             if (((Dictionary<string, object>) entity.FieldValue).ContainsKey("add_user"))
             {
@@ -670,63 +641,63 @@ namespace JALDERO.Web.BackEnd
             }
             entity.SetValue((Dictionary<string, object>) entity.FieldValue);
             StringBuilder builder = new StringBuilder("").AppendLine();
-            BaseBussnies relation = new BaseBussnies(entity);
-            string str2 = relation.CheckData(entity, this);
-            if (!string.IsNullOrEmpty(str2))
+            BaseBussnies bll = new BaseBussnies(entity);
+            string msg = bll.CheckData(entity, this);
+            if (!string.IsNullOrEmpty(msg))
             {
-                this.Response.Write(str2);
+                this.Response.Write(msg);
             }
             else
             {
-                builder.Append(relation.GetSqlCommand(entity));
+                builder.Append(bll.GetSqlCommand(entity));
                 if (!string.IsNullOrEmpty(detailTable))
                 {
-                    if (strArray.Length > 1)
+                    if (parts.Length > 1)
                     {
                         JavaScriptSerializer serializer = new JavaScriptSerializer();
                         bool first = true;
-                        foreach (object obj2 in (object[]) serializer.DeserializeObject(strArray[1]))
+                        foreach (object row in (object[]) serializer.DeserializeObject(parts[1]))
                         {
-                            DataTableBaseEntity entity2 = new DataTableBaseEntity {
+                            DataTableBaseEntity detail = new DataTableBaseEntity {
                                 TableName = detailTable
                             };
-                            keys = entity2.GetKey();
+                            keys = detail.GetKey();
                             if (keys != null)
                             {
-                                entity2.TableKeyField = keys[0];
-                                entity2.KeyFieldDataType = keys[1];
+                                detail.TableKeyField = keys[0];
+                                detail.KeyFieldDataType = keys[1];
                             }
-                            entity2.CreateDT();
-                            Dictionary<string, object> dictionary = obj2 as Dictionary<string, object>;
-                            entity2.FieldValue = dictionary;
-                            entity2.SetValue(dictionary);
-                            relation.entity = entity2;
+                            detail.CreateDT();
+                            Dictionary<string, object> dictionary = row as Dictionary<string, object>;
+                            detail.FieldValue = dictionary;
+                            detail.SetValue(dictionary);
+                            bll.entity = detail;
                             if (first)
                             {
-                                this.AppendDetailDeleteCommand(builder, entity, entity2);
+                                this.AppendDetailDeleteCommand(builder, entity, detail);
                             }
                             first = false;
-                            builder.Append(relation.GetSqlCommand(entity2));
+                            builder.Append(bll.GetSqlCommand(detail));
                         }
                     }
                     else
                     {
-                        DataTableBaseEntity entity3 = new DataTableBaseEntity {
+                        DataTableBaseEntity detail = new DataTableBaseEntity {
                             TableName = detailTable
                         };
-                        keys = entity3.GetKey();
+                        keys = detail.GetKey();
                         if (keys != null)
                         {
-                            entity3.TableKeyField = keys[0];
-                            entity3.KeyFieldDataType = keys[1];
+                            detail.TableKeyField = keys[0];
+                            detail.KeyFieldDataType = keys[1];
                         }
-                        entity3.CreateDT();
-                        this.AppendDetailDeleteCommand(builder, entity, entity3);
+                        detail.CreateDT();
+                        this.AppendDetailDeleteCommand(builder, entity, detail);
                     }
-                    int num = relation.RunSqlCommand(builder.ToString());
+                    bll.RunSqlCommand(builder.ToString());
                     this.Response.Write("1");
                 }
-                else if (relation.Update())
+                else if (bll.Update())
                 {
                     this.FLContext.Response.Write("1");
                 }
@@ -765,18 +736,13 @@ namespace JALDERO.Web.BackEnd
                 entity.TableKeyField = key[0];
                 entity.KeyFieldDataType = key[1];
             }
-            string[] strArray2 = id.Split(new char[] { ',' });
             string format = "update {0} set {1}='{2}' where {3}='{4}'";
             StringBuilder builder = new StringBuilder("");
             try
             {
-                string[] strArray3 = strArray2;
-                int index = 0;
-                while (index < strArray3.Length)
+                foreach (string pk in id.Split(','))
                 {
-                    string pk = strArray3[index];
-                    builder.AppendLine(string.Format(format, new object[] { DbSql.QuoteName(table), DbSql.QuoteName(field), EscapeSqlValue(value), DbSql.QuoteName(entity.TableKeyField), EscapeSqlValue(pk) }));
-                    index++;
+                    builder.AppendLine(string.Format(format, DbSql.QuoteName(table), DbSql.QuoteName(field), EscapeSqlValue(value), DbSql.QuoteName(entity.TableKeyField), EscapeSqlValue(pk)));
                 }
                 this._bll.entity = entity;
                 this._bll.RunSqlCommand(builder.ToString());
@@ -792,12 +758,11 @@ namespace JALDERO.Web.BackEnd
         private void BatchSave(string strJson, string detailTable)
         {
             string msg = "";
-            string deleteJson = this.getMulitRowsDeleteCommand();
-            deleteJson = deleteJson + this.GetMulitRowsDataCommand(detailTable, strJson, out msg);
+            string sql = this.getMulitRowsDeleteCommand();
+            sql = sql + this.GetMulitRowsDataCommand(detailTable, strJson, out msg);
             if (msg == "")
             {
-                msg = "";
-                new BaseBussnies(detailTable).RunSqlCommand(deleteJson, out msg);
+                new BaseBussnies(detailTable).RunSqlCommand(sql, out msg);
                 if (msg == "")
                 {
                     this.Response.Write("1");
@@ -842,9 +807,9 @@ namespace JALDERO.Web.BackEnd
             entity.SetValue((Dictionary<string, object>) entity.FieldValue);
             msg = entity.CheckData();
             StringBuilder builder = new StringBuilder("").AppendLine();
-            BaseBussnies relation = new BaseBussnies(entity);
-            msg = msg + relation.CheckData();
-            builder.Append(relation.GetSqlCommand(entity));
+            BaseBussnies bll = new BaseBussnies(entity);
+            msg = msg + bll.CheckData();
+            builder.Append(bll.GetSqlCommand(entity));
             return builder.ToString();
         }
     }
