@@ -21,7 +21,6 @@ namespace JALDERO.Web.BackEnd
         {
             var activeId = GetStringFromQueryString("functionid", "");
             var funcOpert = new BaseBussnies(new v_user_function_operation()).GetEntityByCondition(string.Format("function_id='{0}' and user_id='{1}'", activeId.Replace("'", "''"), UserId.ToString())) as v_user_function_operation;
-            var isSu = UserId.ToString();
             if (funcOpert == null)
             {//如果没找到，则认为是所有权限
                 BtnItems = "";
@@ -86,12 +85,10 @@ namespace JALDERO.Web.BackEnd
             }
 
             var sb = new StringBuilder("");
-            var weiYi = list.Where(p => p.is_visiable == "Y").OrderBy(p => p.sort).ToList();
-            var maxIndex = 0;
+            var columns = list.Where(p => p.is_visiable == "Y").OrderBy(p => p.sort).ToList();
             string _header = "";
-            foreach (var info in weiYi)
+            foreach (var info in columns)
             {
-                maxIndex++;
                 //set （HEADER） IF NEEd.
                 if (_header != info.header)
                 {
@@ -100,12 +97,12 @@ namespace JALDERO.Web.BackEnd
                         if (!string.IsNullOrEmpty(info.header))
                         {
                             _header = info.header;
-                            var headers = weiYi.Where(p => p.header == _header); //所有相同header的，旁边全是状态 且是第一条
+                            var headers = columns.Where(p => p.header == _header); //所有相同header的，旁边全是状态 且是第一条
                             sb.Append(string.Format("<div header=\"{0}\"><div property=\"columns\">", _header));
-                            foreach (var sinInfo in headers)
+                            foreach (var groupInfo in headers)
                             {
-                                sinInfo.is_created = true;//放这里，不放 foreach list（else语句）中，是为了不重复
-                                if (string.IsNullOrEmpty(sinInfo.column_type))
+                                groupInfo.is_created = true;//放这里，不放 foreach list（else语句）中，是为了不重复
+                                if (string.IsNullOrEmpty(groupInfo.column_type))
                                 {
                                     const string headerTemplate = @"<div field=""{0}"" name=""{0}"" width=""{1}"" headerAlign=""center"" allowSort=""true"" renderer=""{5}"">{2}<input property=""editor"" class=""mini-{4}"" style=""width:100%;"" {3} /></div>
 ";
@@ -113,15 +110,15 @@ namespace JALDERO.Web.BackEnd
 ";
                                     if (AllowEdit)
                                     {
-                                        if (sinInfo.is_allow_edit != "N")
-                                            sb.Append(string.Format(headerTemplate, sinInfo.name, sinInfo.width, sinInfo.caption, string.IsNullOrEmpty(sinInfo.data_source_type) || string.IsNullOrEmpty(sinInfo.data_source) ? "" : string.Format(" data=\"{0}_data\"", sinInfo.name), string.IsNullOrEmpty(sinInfo.editor) ? "textbox" : sinInfo.editor, sinInfo.data_formatter));
-                                        else sb.Append(string.Format(headerTemplateEUIEdit, sinInfo.name, sinInfo.width, sinInfo.caption, sinInfo.data_formatter));
+                                        if (groupInfo.is_allow_edit != "N")
+                                            sb.Append(string.Format(headerTemplate, groupInfo.name, groupInfo.width, groupInfo.caption, string.IsNullOrEmpty(groupInfo.data_source_type) || string.IsNullOrEmpty(groupInfo.data_source) ? "" : string.Format(" data=\"{0}_data\"", groupInfo.name), string.IsNullOrEmpty(groupInfo.editor) ? "textbox" : groupInfo.editor, groupInfo.data_formatter));
+                                        else sb.Append(string.Format(headerTemplateEUIEdit, groupInfo.name, groupInfo.width, groupInfo.caption, groupInfo.data_formatter));
                                     }
                                     else
                                     {
                                         const string headerTemplateEUI = @"<div field=""{0}""  name=""{0}""  width=""{1}"" headerAlign=""center"" allowSort=""true""  renderer=""{3}"" >{2}</div>
 ";
-                                        sb.Append(string.Format(headerTemplateEUI, sinInfo.name, sinInfo.width, sinInfo.caption, sinInfo.data_formatter));
+                                        sb.Append(string.Format(headerTemplateEUI, groupInfo.name, groupInfo.width, groupInfo.caption, groupInfo.data_formatter));
                                     }
                                 }
                                 else
@@ -129,7 +126,7 @@ namespace JALDERO.Web.BackEnd
                                     const string headerTemplate =
                                         @"<div field=""{0}""  name=""{0}""  width=""{1}"" headerAlign=""center"" allowSort=""true"" type=""{3}""  renderer=""{5}"" >{2}<input property=""editor"" class=""mini-{4}"" style=""width:100%;"" data=""{0}_data"" /></div>
 ";
-                                    sb.Append(string.Format(headerTemplate, sinInfo.name, sinInfo.width, sinInfo.caption, sinInfo.column_type, string.IsNullOrEmpty(sinInfo.editor) ? sinInfo.column_type.Replace("column", "") : sinInfo.editor, sinInfo.data_formatter));
+                                    sb.Append(string.Format(headerTemplate, groupInfo.name, groupInfo.width, groupInfo.caption, groupInfo.column_type, string.IsNullOrEmpty(groupInfo.editor) ? groupInfo.column_type.Replace("column", "") : groupInfo.editor, groupInfo.data_formatter));
                                 }
                             }
                             sb.Append("</div></div>");

@@ -20,7 +20,6 @@ namespace JALDERO.Web.BackEnd
         {
             var activeId = GetStringFromQueryString("functionid", "");
             var funcOpert = new BaseBussnies(new v_user_function_operation()).GetEntityByCondition(string.Format("function_id='{0}' and user_id='{1}'", activeId.Replace("'", "''"), UserId.ToString())) as v_user_function_operation;
-            var isSu = UserId.ToString();
             if (funcOpert == null)
             {//如果没找到，则认为是所有权限
                 BtnItems = "";
@@ -81,16 +80,13 @@ namespace JALDERO.Web.BackEnd
             {
                 return @"{" + string.Format(template, "Not Data", "Not Data", 400, "formatter:\"\"") + "},";
             }
-            var isHaveTitle = list.Where(p => p.header != "" && p.header != null).Count() > 0;
 
             var sb = new StringBuilder("");
             var sbTitle = new StringBuilder("");
-            var weiYi = list.Where(p => p.is_visiable == "Y").OrderBy(p => p.sort).ToList();
-            var maxIndex = 0;
+            var columns = list.Where(p => p.is_visiable == "Y").OrderBy(p => p.sort).ToList();
             string _header = "";
-            foreach (var info in weiYi)
+            foreach (var info in columns)
             {
-                maxIndex++;
                 //set （HEADER） IF NEEd.
                 if (_header != info.header)
                 {
@@ -99,32 +95,31 @@ namespace JALDERO.Web.BackEnd
                         if (!string.IsNullOrEmpty(info.header))
                         {
                             _header = info.header;
-                            var headers = weiYi.Where(p => p.header == _header); //所有相同header的，旁边全是状态 且是第一条
-                            sbTitle.Append("" );
-                            foreach (var sinInfo in headers)
+                            var headers = columns.Where(p => p.header == _header); //所有相同header的，旁边全是状态 且是第一条
+                            foreach (var groupInfo in headers)
                             {
-                                sinInfo.is_created = true;//放这里，不放 foreach list（else语句）中，是为了不重复
-                                if (string.IsNullOrEmpty(sinInfo.column_type))
+                                groupInfo.is_created = true;//放这里，不放 foreach list（else语句）中，是为了不重复
+                                if (string.IsNullOrEmpty(groupInfo.column_type))
                                 {
                                     const string headerTemplate = @"<th data-options=""field:'{0}',width:{1}"" rowspan=""2"" headerAlign=""center"" allowSort=""true"" renderer=""{5}"">{2}</th>
 ";
 
                                     if (AllowEdit)
                                     {
-                                        sbTitle.Append(string.Format(headerTemplate, sinInfo.name, sinInfo.width * 2, sinInfo.caption, string.IsNullOrEmpty(sinInfo.data_source_type) || string.IsNullOrEmpty(sinInfo.data_source) ? "" : string.Format(" data=\"{0}_data\"", sinInfo.name), string.IsNullOrEmpty(sinInfo.editor) ? "textbox" : sinInfo.editor, sinInfo.data_formatter));
+                                        sbTitle.Append(string.Format(headerTemplate, groupInfo.name, groupInfo.width * 2, groupInfo.caption, string.IsNullOrEmpty(groupInfo.data_source_type) || string.IsNullOrEmpty(groupInfo.data_source) ? "" : string.Format(" data=\"{0}_data\"", groupInfo.name), string.IsNullOrEmpty(groupInfo.editor) ? "textbox" : groupInfo.editor, groupInfo.data_formatter));
                                     }
                                     else
                                     {
                                         const string headerTemplateEUI = @"<th field=""{0}"" width=""{1}"" headerAlign=""center"" allowSort=""true""  renderer=""{3}"" >{2}</th>
 ";
-                                        sbTitle.Append(string.Format(headerTemplateEUI, sinInfo.name, sinInfo.width * 2, sinInfo.caption, sinInfo.data_formatter));
+                                        sbTitle.Append(string.Format(headerTemplateEUI, groupInfo.name, groupInfo.width * 2, groupInfo.caption, groupInfo.data_formatter));
                                     }
                                 }
                                 else
                                 {
                                     const string headerTemplate = @"<th field=""{0}"" width=""{1}"" headerAlign=""center"" allowSort=""true"" type=""{3}"" data=""{0}_data"" class=""{4}"" formatter=""{5}"">{2}</th>
 ";
-                                    sbTitle.Append(string.Format(headerTemplate, sinInfo.name, sinInfo.width * 2, sinInfo.caption, sinInfo.column_type, string.IsNullOrEmpty(sinInfo.editor) ? sinInfo.column_type.Replace("column", "") : sinInfo.editor, sinInfo.data_formatter));
+                                    sbTitle.Append(string.Format(headerTemplate, groupInfo.name, groupInfo.width * 2, groupInfo.caption, groupInfo.column_type, string.IsNullOrEmpty(groupInfo.editor) ? groupInfo.column_type.Replace("column", "") : groupInfo.editor, groupInfo.data_formatter));
                                 }
                             }
                             sb.Append(sbTitle.ToString());

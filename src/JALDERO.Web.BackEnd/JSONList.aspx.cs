@@ -80,7 +80,7 @@ namespace JALDERO.Web.BackEnd
                 entity = entity.Split(',')[0];
 
 
-                DataTable dtbbbb = null;
+                DataTable dt = null;
                 int totalrecord = 0;
 
 
@@ -118,7 +118,7 @@ namespace JALDERO.Web.BackEnd
                     {
                         IList<BaseEntity> list = GetData(entity, iPageIndex, iPageSize, order, condition);
 
-                        if (list == null && (dtbbbb == null || dtbbbb.Rows.Count == 0))
+                        if (list == null && (dt == null || dt.Rows.Count == 0))
                         {
                             HttpContext.Current.Response.Write("{\"total\":" + totalrecord.ToString() + ",\"data\":[]}");
                         }
@@ -126,9 +126,9 @@ namespace JALDERO.Web.BackEnd
                         {
                             string strBuilder = string.Empty;
 
-                            if (dtbbbb != null)
+                            if (dt != null)
                             {
-                                strBuilder = Globals.DataTableToJSON(dtbbbb);
+                                strBuilder = Globals.DataTableToJSON(dt);
                             }
                             else
                             {
@@ -140,9 +140,9 @@ namespace JALDERO.Web.BackEnd
                         else
                         {
                             string strBuilder = string.Empty;
-                            if (dtbbbb != null)
+                            if (dt != null)
                             {
-                                strBuilder = Globals.DataTableToJSON(dtbbbb);
+                                strBuilder = Globals.DataTableToJSON(dt);
 
                                 string strB = "{\"total\":" + totalrecord + ",\"data\":[";
                                 strBuilder = strBuilder.Replace("\n", " ").Replace("\\", "\\").Replace("\r", " ").Replace("\":null", "\":\"\"").Replace("[BR]", " ").Replace("@@@@", " ").Replace("[@@]", "\\");
