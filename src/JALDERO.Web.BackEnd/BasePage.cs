@@ -114,7 +114,7 @@ namespace JALDERO.Web.BackEnd
         {
             get
             {
-                return (object)User != null ? (Guid?)User.id : null;
+                return User != null ? (Guid?)User.id : null;
             }
         }
 
@@ -131,8 +131,7 @@ namespace JALDERO.Web.BackEnd
         {
             get
             {
-                var o = Session["User"] as JALDERO.DBModule.Sys.SysUser;
-                return o;
+                return Session["User"] as JALDERO.DBModule.Sys.SysUser;
             }
         }
 

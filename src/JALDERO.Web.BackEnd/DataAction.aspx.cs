@@ -46,8 +46,7 @@ namespace JALDERO.Web.BackEnd
 
                     break;
                 case "runSpHelp":
-                    System.Data.DataTable dataTable = null;
-                        dataTable= _bll.GetDataBySqlComm("sp_helptext '" + GetStringFromQueryString("object", "").Replace("'", "''") + "'");
+                    System.Data.DataTable dataTable = _bll.GetDataBySqlComm("sp_helptext '" + GetStringFromQueryString("object", "").Replace("'", "''") + "'");
                     if (dataTable != null)
                     {
                         StringBuilder spText = new StringBuilder("");

@@ -32,8 +32,7 @@ namespace JALDERO.Web.BackEnd
             string entityName = GetStringFromQueryString("entity", "");
             string code = GetStringFromQueryString("formcode", "");
             
-            string keyID = "formid";
-            string formID = GetStringFromQueryString(keyID, Guid.Empty.ToString());
+            string formID = GetStringFromQueryString("formid", Guid.Empty.ToString());
             string id = GetStringFromQueryString("id", "");        
                           
             BaseEntity entity = Globals.getEntity(entityName) as BaseEntity;
@@ -58,7 +57,7 @@ namespace JALDERO.Web.BackEnd
                 {
                     newentity = new DataTableBaseEntity();
                     (newentity as DataTableBaseEntity).TableName = entityName;
-                    (newentity as DataTableBaseEntity).TableKeyField = entity.TableKeyField;
+                    newentity.TableKeyField = entity.TableKeyField;
                     (newentity as DataTableBaseEntity).KeyFieldDataType = (entity as DataTableBaseEntity).KeyFieldDataType;
                     
                     (newentity as DataTableBaseEntity).CreateDT(id);
@@ -98,8 +97,7 @@ namespace JALDERO.Web.BackEnd
 
             if (entity != null)
             {
-                object tableKeyValue = EntityExtend.GetKeyFieldValue(entity);
-                Guid? tableGuid = tableKeyValue as Guid?;
+                Guid? tableGuid = EntityExtend.GetKeyFieldValue(entity);
                 string[] tableKey = entity.GetKey();
                 if ((tableGuid == null || tableGuid == Guid.Empty) && tableKey != null && tableKey[1] == "uniqueidentifier")
                 {

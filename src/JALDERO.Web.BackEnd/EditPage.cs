@@ -77,8 +77,7 @@ namespace JALDERO.Web.BackEnd
         {
             try
             {
-                BaseEntity instance = Reflection.CreateEntitysInstance(EntityName) as JALDERO.DBModule.BaseEntity;
-                CurrEntity = instance;
+                CurrEntity = Reflection.CreateEntitysInstance(EntityName) as BaseEntity;
             }
             catch (Exception)
             {                
@@ -103,8 +102,7 @@ namespace JALDERO.Web.BackEnd
         /// <returns></returns>
         public HtmlForm GetFormOjbect(string FormName)
         {
-            Control FormCtl = new Control();
-            FormCtl = this.Page.FindControl(FormName);
+            Control FormCtl = this.Page.FindControl(FormName);
 
             if (FormCtl is HtmlForm)
             {
@@ -166,8 +164,7 @@ namespace JALDERO.Web.BackEnd
         {
             try
             {
-                string QueryString = Request.QueryString[Query].ToString();
-                return QueryString;
+                return Request.QueryString[Query].ToString();
             }
             catch (Exception)
             {
@@ -192,8 +189,7 @@ namespace JALDERO.Web.BackEnd
         /// <returns></returns>
         public string GetContrlValueByName(string  Name)
         {
-            string RetValue =(Request.Form[Name] ?? "").Trim(); 
-            return RetValue;            
+            return (Request.Form[Name] ?? "").Trim();
         }
         #endregion
     }

@@ -15,19 +15,19 @@ namespace JALDERO.Web.BackEnd
     {
         public void Login(string username, string password)
         {
-            var _suser = _bll as BUser;
-            var suser = _suser.GetDatUserByName(username);
+            var userBll = _bll as BUser;
+            var suser = userBll.GetDatUserByName(username);
             //1.判断登录名是否存在.
             if (suser == null)
             {
-                _suser.WriteLoginLog(username, IP, "该用户不存在!");
+                userBll.WriteLoginLog(username, IP, "该用户不存在!");
                 Response.Write("该用户不存在");
                 Response.End();
             }
             //2.判断帐号是否有限期;
             if (suser.expire_date != null && suser.expire_date < DateTime.Now && suser.expire_date != DateTime.Parse("1900-01-01"))
             {
-                _suser.WriteLoginLog(username, IP, "该用户己经失效!");
+                userBll.WriteLoginLog(username, IP, "该用户己经失效!");
                 Response.Write("该用户己经失效!");
                 return;
             }
@@ -35,14 +35,14 @@ namespace JALDERO.Web.BackEnd
             bool rs = password.VerifyMd5Hash(suser.password);
             if (rs)
             {
-                _suser.WriteLoginLog(username, IP, "login成功!");
+                userBll.WriteLoginLog(username, IP, "login成功!");
                 SessionHelper.SetSession("User", suser);
                 System.Web.Security.FormsAuthentication.SetAuthCookie(suser.username, true);
                 Response.Write("1");
             }
             else
             {
-                _suser.WriteLoginLog(username, IP, "用户密码错误，请重新输入!");
+                userBll.WriteLoginLog(username, IP, "用户密码错误，请重新输入!");
                 Response.Write("用户密码错误，请重新输入!");
             }
             Response.End();

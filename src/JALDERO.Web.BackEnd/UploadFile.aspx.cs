@@ -22,23 +22,22 @@ namespace JALDERO.Web.BackEnd
         protected void Page_Load(object sender, EventArgs e)
         {            
             string type =GetStringFromQueryString("action","");
-            Guid moudle = GetGuidFromQueryString("function_id");
+            Guid functionId = GetGuidFromQueryString("function_id");
             string limit = GetStringFromQueryString("limit","");
             string entity = GetStringFromQueryString("entity", "");
             string field = GetStringFromQueryString("field", "");
             string keyValue = GetStringFromQueryString("id","");
-            Upload(type,moudle,limit,entity,field,keyValue);
+            Upload(type,functionId,limit,entity,field,keyValue);
         }
 
-        public void Upload(string type,Guid moudle,string limit,string entity, string field, string keyValue)
+        public void Upload(string type,Guid functionId,string limit,string entity, string field, string keyValue)
         {
             if (type!="")
             {
-                string[] exts = ForbiddenExtensions;
                 HttpPostedFile fileData = this.FLContext.Request.Files.Count > 0 ? this.FLContext.Request.Files[0] : null;
                 Response.Clear();               
 
-                if (Request.Files .Count >0 && !Globals .IIFExistExtension(fileData .FileName,exts))
+                if (Request.Files .Count >0 && !Globals .IIFExistExtension(fileData .FileName,ForbiddenExtensions))
                 {
                     HttpPostedFile file = Request.Files[0];                   
                     string path = "/upload/" + entity + "/" + DateTime.Now.ToString("yyyyMMdd") + "/" + DateTime.Now.ToString("HHmmssfff") + System.IO.Path.GetExtension(file.FileName);
@@ -51,10 +50,10 @@ namespace JALDERO.Web.BackEnd
                         System.IO.Directory.CreateDirectory(saveDir);                          
                     }
                     string fullFileName = Server.MapPath("~" + path);
-                    file.SaveAs(Server.MapPath("~" + path));                                   
+                    file.SaveAs(fullFileName);                                   
                               
                     path= FileHelper.GetFileNameNoPath(path);
-                    DataTableBaseEntity entityFile = SaveFileData(type, moudle, entity, field, path, dir, ext, sourceFileName, keyValue, fileData.ContentLength);
+                    DataTableBaseEntity entityFile = SaveFileData(type, functionId, entity, field, path, dir, ext, sourceFileName, keyValue, fileData.ContentLength);
                     entityFile.EntityJson = Globals.DataRowToJSON( entityFile.DRow );
                     if (type=="import")
                     {
@@ -72,14 +71,14 @@ namespace JALDERO.Web.BackEnd
             }
        }
 
-        public DataTableBaseEntity SaveFileData(string type, Guid moudle, string entity, string field, 
+        public DataTableBaseEntity SaveFileData(string type, Guid functionId, string entity, string field, 
             string fileName, string filePath, string fileExt, string sourceFileName, string keyValue,int size)
         {
             DataTableBaseEntity entityFile = new DataTableBaseEntity();
             entityFile.TableName = "t_sys_files";
             entityFile.CreateDT();
             entityFile.SetValue("action_code", type);
-            entityFile.SetValue("function_id",moudle);
+            entityFile.SetValue("function_id",functionId);
             entityFile.SetValue("entity", entity);
             entityFile.SetValue("field", field);
             entityFile.SetValue("name", fileName);
