@@ -41,9 +41,9 @@ namespace JALDERO.Web.BackEnd
                 }
                 else
                 {
-                    var instance1 = instance as DataTableBaseEntity;
-                    instance1.EntityJson = Globals.DataRowToJSON(instance1.DRow);
-                    return "var instance=" + instance1.EntityJson.Replace("\\\\\"", "\\\"").Replace("\\", "\\\\") + ";";
+                    var tableInstance = instance as DataTableBaseEntity;
+                    tableInstance.EntityJson = Globals.DataRowToJSON(tableInstance.DRow);
+                    return "var instance=" + tableInstance.EntityJson.Replace("\\\\\"", "\\\"").Replace("\\", "\\\\") + ";";
                 }       
             }
             else

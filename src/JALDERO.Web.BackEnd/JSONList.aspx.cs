@@ -199,8 +199,7 @@ namespace JALDERO.Web.BackEnd
 
         public string getRoleCondition()
         {
-            string res = "";
-            return res;
+            return "";
         }
 
         /// <summary>
