@@ -87,8 +87,8 @@ namespace JALDERO.Bussiness
         protected string GetSplitPageSql(string condition)
         {
             var key = entity.GetTableKeyField();
-            var start = (PageIndex - 1) * PageSize + 1;
-            return string.Format("select * from (select row_number() over (order by {0}) as rownum, * from {1}{2}) t where rownum between {3} and {4} order by rownum", GetOrderBy(key == "" ? "(select 0)" : key), DbSql.QuoteName(entity.GetTableName()), GetWhere(condition), start, start + PageSize - 1);
+            var start = PageIndex == 0 ? 1 : (PageIndex - 1) * PageSize + 1;
+            return string.Format("select * from (select row_number() over (order by {0}) as rownum, * from {1}{2}) t where rownum between {3} and {4} order by rownum", GetOrderBy(key == "" ? "(select 0)" : key), DbSql.QuoteName(entity.GetTableName()), GetWhere(condition), start, PageIndex == 0 ? int.MaxValue : start + PageSize - 1);
         }
 
         protected DataTable GetSplitPageTable(string condition)

@@ -86,7 +86,7 @@ namespace JALDERO.Web.BackEnd
                     }
                     catch (Exception ex)
                     {
-                        Response.Write("{msg:'error," + ex.Message + "'}");
+                        Response.Write("{msg:'error," + HttpUtility.JavaScriptStringEncode(ex.Message) + "'}");
                     }
                     break;
                 case "genHTML":

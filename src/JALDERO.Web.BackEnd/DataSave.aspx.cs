@@ -109,6 +109,7 @@ namespace JALDERO.Web.BackEnd
                         break;
                     }
                     case "batch":
+                    case "batchsave":
                         this.BatchSave(json, tableName);
                         break;
 
@@ -457,9 +458,9 @@ namespace JALDERO.Web.BackEnd
                             {
                                 ((Dictionary<string, object>) detail.FieldValue).Remove("rec_id");
                             }
-                            if ((entity.DRow[detail.TableKeyField] == null) || (entity.DRow[entity.TableKeyField].ToString() != string.Empty))
+                            if ((detail.DRow[detail.TableKeyField] == null) || (detail.DRow[detail.TableKeyField].ToString() == string.Empty))
                             {
-                                entity.DRow[detail.TableKeyField] = Guid.NewGuid();
+                                detail.DRow[detail.TableKeyField] = Guid.NewGuid();
                             }
                             bll.entity = detail;
                             if (!string.IsNullOrEmpty(msg = bll.CheckData(detail, this)))
@@ -633,7 +634,7 @@ namespace JALDERO.Web.BackEnd
             }
             if (((Dictionary<string, object>) entity.FieldValue).ContainsKey("add_time"))
             {
-                ((Dictionary<string, object>) entity.FieldValue)["edit_date"] = DateTime.Now;
+                ((Dictionary<string, object>) entity.FieldValue)["edit_time"] = DateTime.Now;
             }
             if (((Dictionary<string, object>) entity.FieldValue).ContainsKey("rec_id"))
             {
@@ -792,11 +793,11 @@ namespace JALDERO.Web.BackEnd
             entity.CreateDT();
             entity.EntityJson = json;
             entity.FieldValue = Globals.ConvertToDictionary(entity.EntityJson);
-            if (((Dictionary<string, object>) entity.FieldValue).ContainsKey("add_user"))
+            if (((Dictionary<string, object>) entity.FieldValue).ContainsKey("add_user") && Convert.ToString(((Dictionary<string, object>) entity.FieldValue)["add_user"]) == "")
             {
                 ((Dictionary<string, object>) entity.FieldValue)["add_user"] = this.UserId;
             }
-            if (((Dictionary<string, object>) entity.FieldValue).ContainsKey("add_time"))
+            if (((Dictionary<string, object>) entity.FieldValue).ContainsKey("add_time") && Convert.ToString(((Dictionary<string, object>) entity.FieldValue)["add_time"]) == "")
             {
                 ((Dictionary<string, object>) entity.FieldValue)["add_time"] = DateTime.Now;
             }

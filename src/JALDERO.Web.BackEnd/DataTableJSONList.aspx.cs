@@ -901,7 +901,7 @@ namespace JALDERO.Web.BackEnd
 				sb.Append(@"<tr>");
 				foreach (DataColumn ccol in dt.Columns)
 				{
-					sb.Append(string.Format("<td>{0}</td>", row.ItemArray[ccol.Ordinal]));
+					sb.Append(string.Format("<td>{0}</td>", System.Web.HttpUtility.HtmlEncode(row.ItemArray[ccol.Ordinal])));
 				}
 				sb.Append("</tr>");
 			}

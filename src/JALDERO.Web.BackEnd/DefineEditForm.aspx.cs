@@ -218,7 +218,7 @@ namespace JALDERO.Web.BackEnd
                                 else
                                     funcExpressionField = fkey.FieldName + "='" + (KeyValue ?? "").Replace("'", "''") + "'";
 
-                                FKExpression = FKExpression + "" + fkey.FieldName + "='" + KeyValue + "'";
+                                FKExpression = (string.IsNullOrEmpty(FKExpression) ? "" : FKExpression + " and ") + fkey.FieldName + "='" + KeyValue + "'";
                                 table.SetFieldValue(table, fkey.FieldName, KeyValue);
                             }
                         }
@@ -227,7 +227,7 @@ namespace JALDERO.Web.BackEnd
                         FKExpression = "1=0";
                     }
                     _bll.entity = table;
-                    DataTable tableData = _bll.GetDataBySqlComm(string.Format("select * from {0} where {1}", detailsTable,funcExpressionField));
+                    DataTable tableData = _bll.GetDataBySqlComm(string.Format("select * from {0} where {1}", detailsTable, funcExpressionField == string.Empty ? "1=0" : funcExpressionField));
                     if (tableData == null)
 
                         detailsList.Append("var _" + detailsTable + "List=[];").AppendLine();

@@ -30,7 +30,7 @@ namespace JALDERO.Web.BackEnd
         protected void Page_Load(object sender, EventArgs e)
         {
             var path = GetStringFromQueryString("path", "");
-            path = path.Substring(0, 2).Contains(':') ? path : Server.MapPath(path);
+            path = path.Length > 1 && path.Substring(0, 2).Contains(':') ? path : Server.MapPath(path);
             FileName = FileHelper.GetFileNameNoPath(path);
             FilePath = FileHelper.GetFileDir(path) + "\\";
             FileContent =  FileHelper.GetFileContent(path);

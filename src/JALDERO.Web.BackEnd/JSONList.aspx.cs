@@ -99,6 +99,7 @@ namespace JALDERO.Web.BackEnd
                 }
                 else if (setcache == "true")
                 {
+                    totalrecord = GetTotal(entity, condition);
                     if (IsRefreshCache == "false")
                     {
                         SetCache(entity, condition, totalrecord, iPageSize, order);
@@ -110,12 +111,13 @@ namespace JALDERO.Web.BackEnd
                 }
                 else
                 {
-                    if (GetCondtionCache(entity) == condition && !string.IsNullOrEmpty(GetDataCache(entity, iPageIndex)))
+                    if (GetCondtionCache(entity) == condition + "|" + iPageSize + "|" + order && !string.IsNullOrEmpty(GetDataCache(entity, iPageIndex)))
                     {
                         HttpContext.Current.Response.Write(GetDataCache(entity, iPageIndex));
                     }
                     else
                     {
+                        totalrecord = GetTotal(entity, condition);
                         IList<BaseEntity> list = GetData(entity, iPageIndex, iPageSize, order, condition);
 
                         if (list == null && (dt == null || dt.Rows.Count == 0))
@@ -212,7 +214,7 @@ namespace JALDERO.Web.BackEnd
         /// <param name="strOrder"></param>
         public void SetCache(string entity, string condition, int total, int pagesize, string strOrder)
         {
-            WebCache.Insert(entity + "_" + UserName + "_Condition", condition, 20 * 60);
+            WebCache.Insert(entity + "_" + UserName + "_Condition", condition + "|" + pagesize + "|" + strOrder, 20 * 60);
             int iPage = total / pagesize + 1;
             iPage = iPage > 20 ? 20 : iPage;
             for (int i = 1; i < iPage + 1; i++)
@@ -234,7 +236,7 @@ namespace JALDERO.Web.BackEnd
         }
 
         /// <summary>
-        /// 取被缓存的条件
+        /// 取被缓存的条件(含每页行数与排序)
         /// </summary>
         /// <returns></returns>
         public string GetCondtionCache(string entity)
@@ -261,7 +263,7 @@ namespace JALDERO.Web.BackEnd
                 WebCache.Remove(entity + "_" + UserName + "_" + i);
             }
 
-            WebCache.Insert(entity + "_" + UserName + "_Condition", condition, 20 * 60);
+            WebCache.Insert(entity + "_" + UserName + "_Condition", condition + "|" + pagesize + "|" + strOrder, 20 * 60);
             for (int i = 1; i < iPage + 1; i++)
             {
                 var tmplist = GetData(entity, i, pagesize, strOrder, condition);

@@ -202,6 +202,8 @@ namespace JALDERO.Web.BackEnd
             {
                 list = _bll.GetEntitys<t_set_datagrid>("entity='" + SqlText(EntityName) + "'");
             }
+            if (list == null)
+                return "";
 
             StringBuilder _r = new StringBuilder("");
             string div1 = "<div class=\"col1\" id=\"query_item_{0}\"><table class=\"query_table\"><tr><td class=\"label\">{1}</td><td class=\"exp\">{2}</td><td>{3}</td></tr></table></div>";
@@ -298,7 +300,7 @@ namespace JALDERO.Web.BackEnd
                 else if (entity.data_type.ToLower().Contains("int"))
                 {
 
-                    if (entity.column_type == "checkbox")
+                    if (entity.column_type == "checkboxcolumn")
                     {
 
                         return string.Format("<input name=\"{0}_1\" class=\"mini-checkbox\" style=\"width:100%;\" data=\"{0}_data\" />", entity.name);
@@ -491,7 +493,8 @@ namespace JALDERO.Web.BackEnd
 
               }
             }
-            _filelds.Remove(_filelds.Length - 1, 1);
+            if (_filelds.Length > 0)
+                _filelds.Remove(_filelds.Length - 1, 1);
             return _filelds.ToString();
         }
            public string ColumnDataSource
@@ -556,7 +559,7 @@ namespace JALDERO.Web.BackEnd
             {
                 t_set_datagrid _datagrid = new t_set_datagrid();
                 BaseBussnies _gridBLL = new BaseBussnies(_datagrid);
-                list = _gridBLL.GetEntitys<t_set_datagrid>("EntityName='" + SqlText(EntityName) + "'");
+                list = _gridBLL.GetEntitys<t_set_datagrid>("entity='" + SqlText(EntityName) + "'");
             }
             string _column = "key:'{0}',label:'{1}',width:{2},{3}";
             if (list == null)
@@ -572,7 +575,8 @@ namespace JALDERO.Web.BackEnd
                 if (r == 1)
                     _filelds.Append("{" + string.Format(_column, "calsaVio_Selected", "", 10, "formatter:\"checkbox\"") + "},");
             }
-            _filelds.Remove(_filelds.Length - 1, 1);
+            if (_filelds.Length > 0)
+                _filelds.Remove(_filelds.Length - 1, 1);
             return _filelds.ToString();
         }
        public virtual String  GetColums()
@@ -582,7 +586,7 @@ namespace JALDERO.Web.BackEnd
           {
               t_set_datagrid _datagrid = new t_set_datagrid();
               BaseBussnies _gridBLL = new BaseBussnies(_datagrid);
-              list = _gridBLL.GetEntitys<t_set_datagrid>("name='" + SqlText(EntityName) + "'");
+              list = _gridBLL.GetEntitys<t_set_datagrid>("entity='" + SqlText(EntityName) + "'");
           }
 
 
@@ -629,7 +633,7 @@ namespace JALDERO.Web.BackEnd
           {
               t_set_datagrid _datagrid = new t_set_datagrid();
               BaseBussnies _gridBLL = new BaseBussnies(_datagrid);
-              list = _gridBLL.GetEntitys<t_set_datagrid>("EntityName='" + SqlText(EntityName) + "'");
+              list = _gridBLL.GetEntitys<t_set_datagrid>("entity='" + SqlText(EntityName) + "'");
           }
             string _css_column=".yui-skin-sam .yui-dt-col-{0}$width:{1}@\n";;
           if (list == null)

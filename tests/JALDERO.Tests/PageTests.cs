@@ -145,6 +145,7 @@ namespace JALDERO.Tests
             Assert.Contains("var qty_data=[1,2];", page);
             Assert.Contains("var id_data=[{\"id\":\"" + function + "\",\"text\":\"甲\"}];", page);
             Assert.Contains("var listSelf = 1;", page);
+            Assert.Contains("<div id=\"queryItems\"></div>", SiteFixture.Get(_client, "DataGrid.aspx?entity=" + SiteFixture.Table(_client, 1)));
         }
 
         [Fact]
