@@ -117,7 +117,10 @@ namespace JALDERO.Web.BackEnd
                     }
                     else
                     {
-                        totalrecord = GetTotal(entity, condition);
+                        if (iPageIndex > 0)
+                        {
+                            totalrecord = GetTotal(entity, condition);
+                        }
                         IList<BaseEntity> list = GetData(entity, iPageIndex, iPageSize, order, condition);
 
                         if (list == null && (dt == null || dt.Rows.Count == 0))
